@@ -23,7 +23,7 @@ namespace Galvavio.Ultrascale
             set
             {
                 logLevel = value;
-                if (logLevel != LogLevel.Off && (logFile == null || logFile == ""))
+                if (logLevel != LogLevel.None && (logFile == null || logFile == ""))
                 {
                     logFile = GetDefaultLogFile();
                 }
@@ -46,56 +46,56 @@ namespace Galvavio.Ultrascale
 
         public static void Error(String message)
         {
-            if (Settings.Log.LogLevel < LogLevel.Error)
+            if (Settings.Log.LogLevel < LogLevel.Errors)
                 return;
             log("ERR  :" + message);
         }
 
         public static void Error(Exception e)
         {
-            if (Settings.Log.LogLevel < LogLevel.Error)
+            if (Settings.Log.LogLevel < LogLevel.Errors)
                 return;
             log("ERR  :" + e.ToString());
         }
 
         public static void Info(String message)
         {
-            if (Settings.Log.LogLevel < LogLevel.Info)
+            if (Settings.Log.LogLevel < LogLevel.AllExceptTrace)
                 return;
             log("INFO :" + message);
         }
 
         public static void Info(String message, object p1)
         {
-            if (Settings.Log.LogLevel < LogLevel.Info)
+            if (Settings.Log.LogLevel < LogLevel.AllExceptTrace)
                 return;
             log("INFO :" + String.Format(message, p1));
         }
 
         public static void Info(String message, object p1, object p2)
         {
-            if (Settings.Log.LogLevel < LogLevel.Info)
+            if (Settings.Log.LogLevel < LogLevel.AllExceptTrace)
                 return;
             log("INFO :" + String.Format(message, p1, p2));
         }
 
         public static void Info(String message, object p1, object p2, object p3)
         {
-            if (Settings.Log.LogLevel < LogLevel.Info)
+            if (Settings.Log.LogLevel < LogLevel.AllExceptTrace)
                 return;
             log("INFO :" + String.Format(message, p1, p2, p3));
         }
 
         public static void Warning(String message)
         {
-            if (Settings.Log.LogLevel < LogLevel.Warning)
+            if (Settings.Log.LogLevel < LogLevel.ErrorsAndWarnings)
                 return;
             log("WARN :" + message);
         }
 
         public static void Trace(String message)
         {
-            if (Settings.Log.LogLevel < LogLevel.Trace)
+            if (Settings.Log.LogLevel < LogLevel.All)
                 return;
             log("TRACE:" + message);
         }

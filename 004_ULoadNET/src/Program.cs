@@ -52,31 +52,31 @@ namespace ULoad.NET
 					// EndsWith here is case-sensitive, so ".FO" or ".PDF" fall through to the Xml
 					// default, as ".fo" does by design.
 					if(inputFile.EndsWith(".fo"))
-						rp.InputFormat = Engine.InputFormat.Xml;
+						rp.InputFormat = Engine.InputFormat.XML;
 					else if(inputFile.EndsWith(".svg"))
-						rp.InputFormat = Engine.InputFormat.Svg;
+						rp.InputFormat = Engine.InputFormat.SVG;
 					else if(inputFile.EndsWith(".docx"))
-						rp.InputFormat = Engine.InputFormat.Docx;
+						rp.InputFormat = Engine.InputFormat.DocX;
 					else if(inputFile.EndsWith(".pdf"))
-						rp.InputFormat = Engine.InputFormat.Pdf;
+						rp.InputFormat = Engine.InputFormat.PDF;
 					else
-						rp.InputFormat = Engine.InputFormat.Xml;
+						rp.InputFormat = Engine.InputFormat.XML;
 
 					// The output file is already created and truncated above, so an unrecognized
 					// extension leaves an empty file behind; the exception is only logged by the
 					// catch below.
 					if(outputFile.EndsWith(".pdf"))
-						rp.OutputFormat = Engine.OutputFormat.Pdf;
+						rp.OutputFormat = Engine.OutputFormat.PDF;
 					else if(outputFile.EndsWith(".afp"))
-						rp.OutputFormat = Engine.OutputFormat.Afp;
+						rp.OutputFormat = Engine.OutputFormat.AFP;
 					else if(outputFile.EndsWith(".ps"))
-						rp.OutputFormat = Engine.OutputFormat.Postscript;
+						rp.OutputFormat = Engine.OutputFormat.POSTSCRIPT;
 					else if(outputFile.EndsWith(".xml"))
-						rp.OutputFormat = Engine.OutputFormat.Xml;
+						rp.OutputFormat = Engine.OutputFormat.WordML;
 					else if(outputFile.EndsWith(".xap"))
-						rp.OutputFormat = Engine.OutputFormat.Xaml;
+						rp.OutputFormat = Engine.OutputFormat.Silverlight;
 					else if(outputFile.EndsWith(".xps"))
-						rp.OutputFormat = Engine.OutputFormat.Xps;
+						rp.OutputFormat = Engine.OutputFormat.XPS;
 					else
 						throw new Exception("Unrecognized output file extension.");
 

@@ -70,19 +70,19 @@ namespace URender.NET
 					{
 						// EndsWith here is case-sensitive, so names such as "A.PDF" fall through
 						// to the unrecognized-extension error.
-						p.InputFormat = Engine.InputFormat.XML_PURE_DATA;
+						p.InputFormat = Engine.InputFormat.XML;
 					}
 					else if( inFile.EndsWith( ".fo" ) )
 					{
-						p.InputFormat = Engine.InputFormat.FO_SOURCE;
+						p.InputFormat = Engine.InputFormat.XSLFO;
 					}
 					else if( inFile.EndsWith( ".svg" ) )
 					{
-						p.InputFormat = Engine.InputFormat.SVG_SOURCE;
+						p.InputFormat = Engine.InputFormat.SVG;
 					}
 					else if( inFile.EndsWith( ".docx" ) )
 					{
-						p.InputFormat = Engine.InputFormat.WORD_OPENXML_WORKDOC;
+						p.InputFormat = Engine.InputFormat.DocX;
 					}
 					else if( inFile.EndsWith( ".pdf" ) )
 					{
@@ -90,11 +90,11 @@ namespace URender.NET
 					}
 					else if( inFile.EndsWith( ".html" ) || inFile.EndsWith( ".htm" ) )
 					{
-						p.InputFormat = Engine.InputFormat.HTML_SOURCE;
+						p.InputFormat = Engine.InputFormat.HTML;
 					}
 					else if( inFile.EndsWith( ".eps" ) || inFile.EndsWith( ".ps" ) )
 					{
-						p.InputFormat = Engine.InputFormat.PS;
+						p.InputFormat = Engine.InputFormat.EPS;
 					}
 					else
 					{
@@ -114,15 +114,15 @@ namespace URender.NET
 					}
 					else if( outFile.EndsWith( ".ps" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.PS;
+						p.OutputFormat = Engine.OutputFormat.POSTSCRIPT;
 					}
 					else if( outFile.EndsWith( ".xml" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.XML;
+						p.OutputFormat = Engine.OutputFormat.WordML;
 					}
 					else if( outFile.EndsWith( ".xap" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.XAP;
+						p.OutputFormat = Engine.OutputFormat.Silverlight;
 					}
 					else if( outFile.EndsWith( ".xps" ) )
 					{
@@ -138,7 +138,7 @@ namespace URender.NET
 					}
 					else if( outFile.EndsWith( ".fo" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.FO_SOURCE;
+						p.OutputFormat = Engine.OutputFormat.XSLFO;
 					}
 					else if( outFile.EndsWith( ".gif" ) )
 					{
@@ -292,9 +292,9 @@ namespace URender.NET
 
 			bool preloadDocument = false;
 
-			Galvavio.Ultrascale.Engine.ImageErrorsHandlingMode imageErrorsHandlingMode = Galvavio.Ultrascale.Engine.ImageErrorsHandlingMode.UseStockImage;
+			Galvavio.Ultrascale.Engine.ImageErrorsHandlingMode imageErrorsHandlingMode = Galvavio.Ultrascale.Engine.ImageErrorsHandlingMode.IgnoreAndDisplayImageNotFound;
 
-			Galvavio.Ultrascale.Engine.CompressionAlgorithm compressionAlgorithm = Galvavio.Ultrascale.Engine.CompressionAlgorithm.NoCompression;
+			Galvavio.Ultrascale.Engine.CompressionAlgorithm compressionAlgorithm = Galvavio.Ultrascale.Engine.CompressionAlgorithm.None;
 
 			float zoomFactor = 1.0f;
 
@@ -324,7 +324,7 @@ namespace URender.NET
 
 			bool doMerge = false;
 
-			Galvavio.Ultrascale.Engine.PDFImageCompression pdfImageCompression = Galvavio.Ultrascale.Engine.PDFImageCompression.Jpeg;
+			Galvavio.Ultrascale.Engine.PDFImageCompression pdfImageCompression = Galvavio.Ultrascale.Engine.PDFImageCompression.JPEG;
 
 			Galvavio.Ultrascale.Engine.HtmlInputSettings htmlInputSettings = new Galvavio.Ultrascale.Engine.HtmlInputSettings();
 
@@ -533,7 +533,7 @@ namespace URender.NET
 										break;
 
 									case "ALLOWSCREENREADERS":
-										PDFPermissionFlags |= Galvavio.Ultrascale.Engine.PDFPermissionFlags.AllowScreenreaders;
+										PDFPermissionFlags |= Galvavio.Ultrascale.Engine.PDFPermissionFlags.AllowScreenReaders;
 										break;
 
 									case "ALLOWASSEMBLY":
@@ -625,7 +625,7 @@ namespace URender.NET
 						//
 						if( pair[0] == "imageerrors" && pair[1].ToUpper() == "THROW" ) 
 						{
-							imageErrorsHandlingMode = Galvavio.Ultrascale.Engine.ImageErrorsHandlingMode.Throw;
+							imageErrorsHandlingMode = Galvavio.Ultrascale.Engine.ImageErrorsHandlingMode.ThrowError;
 
 							Console.Out.WriteLine( "Image errors will be reported.");
 						}
@@ -639,7 +639,7 @@ namespace URender.NET
 
 						if( pair[0] == "imageerrors" && pair[1].ToUpper() == "USESTOCK" ) 
 						{
-							imageErrorsHandlingMode = Galvavio.Ultrascale.Engine.ImageErrorsHandlingMode.UseStockImage;
+							imageErrorsHandlingMode = Galvavio.Ultrascale.Engine.ImageErrorsHandlingMode.IgnoreAndDisplayImageNotFound;
 
 							Console.Out.WriteLine( "A stock image will be used whenever an image is not found.");
 						}
@@ -649,7 +649,7 @@ namespace URender.NET
 						//
 						if( pair[0] == "encodercompressiontype"  && pair[1].ToUpper() == "NONE" )
 						{
-							compressionAlgorithm = Galvavio.Ultrascale.Engine.CompressionAlgorithm.NoCompression;
+							compressionAlgorithm = Galvavio.Ultrascale.Engine.CompressionAlgorithm.None;
 
 							Console.Out.WriteLine( "Compression set to {0}", pair[1] );
 						}
@@ -736,7 +736,7 @@ namespace URender.NET
 
 						if( pair[0] == "xsltengine" && pair[1].ToUpper() == "DOTNET20" ) 
 						{
-							xsltEngine = Galvavio.Ultrascale.Engine.XsltEngine.DOTNET20;
+							xsltEngine = Galvavio.Ultrascale.Engine.XsltEngine.DotNet20;
 
 							Console.Out.WriteLine( "Using .NET 2.0 XSLT processing engine." );
 						}
@@ -773,13 +773,13 @@ namespace URender.NET
 						// PDF Image Compression
 						if( pair[0] == "pdfimagecompression"  && pair[1].ToUpper() == "FLAT" )
 						{
-							pdfImageCompression = Galvavio.Ultrascale.Engine.PDFImageCompression.Flat;
+							pdfImageCompression = Galvavio.Ultrascale.Engine.PDFImageCompression.FLAT;
 
 							Console.Out.WriteLine( "Using PDF Image compression FLAT." );
 						}
 						if( pair[0] == "pdfimagecompression"  && pair[1].ToUpper() == "JPEG" )
 						{
-							pdfImageCompression = Galvavio.Ultrascale.Engine.PDFImageCompression.Jpeg;
+							pdfImageCompression = Galvavio.Ultrascale.Engine.PDFImageCompression.JPEG;
 
 							Console.Out.WriteLine( "Using PDF Image compression JPEG." );
 						}
@@ -897,6 +897,8 @@ namespace URender.NET
 			op.PDFUserPassword = pdfUserPassword;
 
 			op.PDFOwnerPassword = pdfOwnerPassword;
+
+			op.PDFEncryptionStrength = encryptionStrength;
 
 			op.PrinterName = printerName;
 

@@ -78,7 +78,7 @@ namespace URender.NET
                         }
                         else if (currentInputFile.EndsWith(".fo"))
                         {
-                            renderingParams.InputFormat = Engine.InputFormat.XSL_FO;
+                            renderingParams.InputFormat = Engine.InputFormat.XSLFO;
                         }
                         else if (currentInputFile.EndsWith(".svg"))
                         {
@@ -86,7 +86,7 @@ namespace URender.NET
                         }
                         else if (currentInputFile.EndsWith(".docx"))
                         {
-                            renderingParams.InputFormat = Engine.InputFormat.DOCX;
+                            renderingParams.InputFormat = Engine.InputFormat.DocX;
                         }
                         else if (currentInputFile.EndsWith(".pdf"))
                         {
@@ -118,17 +118,17 @@ namespace URender.NET
                         else
                         if (currentOutputFile.EndsWith(".ps"))
                         {
-                            renderingParams.OutputFormat = Engine.OutputFormat.PS;
+                            renderingParams.OutputFormat = Engine.OutputFormat.POSTSCRIPT;
                         }
                         else
                         if (currentOutputFile.EndsWith(".xml"))
                         {
-                            renderingParams.OutputFormat = Engine.OutputFormat.XML;
+                            renderingParams.OutputFormat = Engine.OutputFormat.WordML;
                         }
                         else
                         if (currentOutputFile.EndsWith(".xap"))
                         {
-                            renderingParams.OutputFormat = Engine.OutputFormat.XAP;
+                            renderingParams.OutputFormat = Engine.OutputFormat.Silverlight;
                         }
                         else
                         if (currentOutputFile.EndsWith(".xps"))
@@ -148,7 +148,7 @@ namespace URender.NET
                         else
                         if (currentOutputFile.EndsWith(".fo"))
                         {
-                            renderingParams.OutputFormat = Engine.OutputFormat.xslFOIntermediate;
+                            renderingParams.OutputFormat = Engine.OutputFormat.XSLFO;
                         }
                         else
                         {
@@ -289,15 +289,14 @@ namespace URender.NET
             Engine.PDFFlags pdfFlags = 0;
             Engine.PDFPermissionFlags pdfPermissionFlags = 0;
 
-            // This stays 0 unless pdfencryptionstrength is given; it is not copied into
-            // renderingParams below.
+            // This stays 0 unless pdfencryptionstrength is given.
             int pdfEncryptionStrength=0;
 
             //default resolver type
             bool useResolverThread = true;
 
             // Default behaviour for images that fail to load: use a stock image.
-            Engine.ImageErrorsHandlingMode imageErrorsHandlingMode = Engine.ImageErrorsHandlingMode.UseStock;
+            Engine.ImageErrorsHandlingMode imageErrorsHandlingMode = Engine.ImageErrorsHandlingMode.IgnoreAndDisplayImageNotFound;
 
             Engine.CompressionAlgorithm compressionAlgorithm = Engine.CompressionAlgorithm.None;
 
@@ -314,7 +313,7 @@ namespace URender.NET
             // whether the input is XML.
             Stream templateStream = null;
 
-            Engine.XsltEngine userTemplateXsltEngine = Engine.XsltEngine.XSLT_MSXML;
+            Engine.XsltEngine userTemplateXsltEngine = Engine.XsltEngine.MSXML;
 
             String languageID = "";
 
@@ -393,7 +392,7 @@ namespace URender.NET
                                         Console.Out.WriteLine("Log level set to 'None'.");
                                         break;
                                     case "ERRORS":
-                                        Settings.Log.LogLevel = LogLevel.Error;
+                                        Settings.Log.LogLevel = LogLevel.Errors;
                                         Console.Out.WriteLine("Log level set to 'Errors'.");
                                         break;
                                     case "ALL":
@@ -476,7 +475,7 @@ namespace URender.NET
                                             pdfPermissionFlags |= Engine.PDFPermissionFlags.AllowFillIn;
                                             break;
                                         case "ALLOWSCREENREADERS":
-                                            pdfPermissionFlags |= Engine.PDFPermissionFlags.AllowScreenreaders;
+                                            pdfPermissionFlags |= Engine.PDFPermissionFlags.AllowScreenReaders;
                                             break;
                                         case "ALLOWASSEMBLY":
                                             pdfPermissionFlags |= Engine.PDFPermissionFlags.AllowAssembly;
@@ -540,7 +539,7 @@ namespace URender.NET
                                  // UseStock by default.
                                  if (nameValue[1].ToUpper() == "THROW")
                                  {
-                                        imageErrorsHandlingMode = Engine.ImageErrorsHandlingMode.Throw;
+                                        imageErrorsHandlingMode = Engine.ImageErrorsHandlingMode.ThrowError;
                                         Console.Out.WriteLine("Image errors will be reported.");
                                   }
                                   else if (nameValue[1].ToUpper() == "IGNORE")
@@ -550,7 +549,7 @@ namespace URender.NET
                                   }
                                   else if (nameValue[1].ToUpper() == "USESTOCK")
                                   {
-                                        imageErrorsHandlingMode = Engine.ImageErrorsHandlingMode.UseStock;
+                                        imageErrorsHandlingMode = Engine.ImageErrorsHandlingMode.IgnoreAndDisplayImageNotFound;
                                         Console.Out.WriteLine("A stock image will be used whenever an image is not found.");
                                   }
                                   break;
@@ -618,13 +617,13 @@ namespace URender.NET
                             {
                                 if (nameValue[1].ToUpper() == "DOTNET20")
                                 {
-                                    userTemplateXsltEngine = Engine.XsltEngine.XSLT_Dotnet20;
+                                    userTemplateXsltEngine = Engine.XsltEngine.DotNet20;
                                     Console.Out.WriteLine("Using .NET 2.0 XSLT processing engine.");
                                 } 
                                 else
                                 if (nameValue[1].ToUpper() == "MSXML")
                                 {
-                                    userTemplateXsltEngine = Engine.XsltEngine.XSLT_MSXML;
+                                    userTemplateXsltEngine = Engine.XsltEngine.MSXML;
                                     Console.Out.WriteLine("Using MSXML XSLT processing engine.");
                                 }
                                 else
@@ -656,7 +655,7 @@ namespace URender.NET
                                 // chose.
                                 if (nameValue[1].ToUpper() == "FLAT")
                                 {
-                                    PDFImageCompressionValue = Engine.PDFImageCompression.Flat;
+                                    PDFImageCompressionValue = Engine.PDFImageCompression.FLAT;
                                     Console.Out.WriteLine("Using PDF Image compression FLAT.");
                                 }
                                 else if (nameValue[1].ToUpper() == "JPEG")
@@ -777,6 +776,7 @@ namespace URender.NET
             renderingParams.Password = password;
             renderingParams.PDFUserPassword = pdfUserPassword;
             renderingParams.PDFOwnerPassword = pdfOwnerPassword;
+            renderingParams.PDFEncryptionStrength = pdfEncryptionStrength;
             renderingParams.PrinterName = printerName;
             renderingParams.PDFOutputPermissionFlags = pdfPermissionFlags;
             renderingParams.XSLTEngine = userTemplateXsltEngine;
