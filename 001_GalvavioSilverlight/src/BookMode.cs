@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.DataVisualization.Charting;
+using SLMitsuControls;
 using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Shapes;

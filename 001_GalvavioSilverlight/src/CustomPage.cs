@@ -34,7 +34,7 @@ namespace Galvavio.Silverlight
         Dictionary<int, FrameworkElement> selectableElements = new Dictionary<int, FrameworkElement>();
         int crtSelectIndex;
         int pageIdx;
-        private bool selectionEnable = true;
+        private bool selectionEnable = false;
 
         /// <summary>
         /// visualPageData must be a Grid, or the cast throws; visualSize is the unzoomed page size
@@ -60,10 +60,24 @@ namespace Galvavio.Silverlight
 
             m_visualElement.VerticalAlignment = VerticalAlignment.Top;
             m_visualElement.HorizontalAlignment = HorizontalAlignment.Left;
+            // The page's text blocks are registered in reading order, the order the page grid
+            // holds them in, so every index between the two ends of a drag exists.
+            foreach (UIElement child in m_visualElement.Children)
+            {
+                TextBlock textBlock = child as TextBlock;
+                if (textBlock != null && textBlock.Tag is SelectionInfo)
+                {
+                    ((SelectionInfo)textBlock.Tag).SelectionIndex = selectableElements.Count;
+                    selectableElements.Add(selectableElements.Count, textBlock);
+                }
+            }
             selectionCanvas = new Canvas();
             tableHighlightCanvas = new Canvas();
             // Both canvases are children of the page grid, so Zoom rescales them with the text and
-            // ChildrenCount includes them.
+            // ChildrenCount includes them. Zoom multiplies the children's MatrixTransforms, and an
+            // element's RenderTransform is null until set, so they start with an identity one.
+            selectionCanvas.RenderTransform = new MatrixTransform();
+            tableHighlightCanvas.RenderTransform = new MatrixTransform();
             m_visualElement.Children.Add(selectionCanvas);
             m_visualElement.Children.Add(tableHighlightCanvas);
 
@@ -126,18 +140,18 @@ namespace Galvavio.Silverlight
                 m_visualElement.MouseLeftButtonDown -= new MouseButtonEventHandler(OnMouseDown);
                 m_visualElement.MouseMove -= new MouseEventHandler(OnMouseMove);
             }
-            selectionEnable = true;
+            selectionEnable = false;
         }
 
         public void EnableSelection()
         {
             if (!selectionEnable)
             {
-                m_visualElement.MouseLeftButtonUp -= new MouseButtonEventHandler(OnMouseUp);
-                m_visualElement.MouseLeftButtonDown -= new MouseButtonEventHandler(OnMouseDown);
-                m_visualElement.MouseMove -= new MouseEventHandler(OnMouseMove);
+                m_visualElement.MouseLeftButtonUp += new MouseButtonEventHandler(OnMouseUp);
+                m_visualElement.MouseLeftButtonDown += new MouseButtonEventHandler(OnMouseDown);
+                m_visualElement.MouseMove += new MouseEventHandler(OnMouseMove);
             }
-            selectionEnable = false;
+            selectionEnable = true;
         }
 
         private void PopulateSelection()
@@ -147,9 +161,10 @@ namespace Galvavio.Silverlight
             Point start = IsForwardSelection ? selection.Pivot : selection.Current;
             Point end = IsForwardSelection ? selection.Current : selection.Pivot;
 
-            // Points are moved into page-grid coordinates because FindElementsInHostCoordinates
-            // takes host coordinates.
-            GeneralTransform trans = selectionCanvas.TransformToVisual(GetPageGrid());
+            // Points are moved from the page grid, where the mouse handlers took them, into the
+            // coordinates of the layout root because FindElementsInHostCoordinates takes host
+            // coordinates.
+            GeneralTransform trans = m_visualElement.TransformToVisual(GetPageGrid());
             start = trans.Transform(start);
             end = trans.Transform(end);
 
@@ -337,11 +352,13 @@ namespace Galvavio.Silverlight
             }
 
 
+            // The rectangle was cut in page-grid coordinates, which are zoomed; the selection
+            // canvas is zoomed itself, so it is drawn at the unzoomed size.
             Rectangle m = new Rectangle();
-            Canvas.SetTop(m, rect.Y);
-            Canvas.SetLeft(m, rect.X);
-            m.Width = rect.Width;
-            m.Height = rect.Height;
+            Canvas.SetTop(m, rect.Y / m_zoom);
+            Canvas.SetLeft(m, rect.X / m_zoom);
+            m.Width = rect.Width / m_zoom;
+            m.Height = rect.Height / m_zoom;
             m.HorizontalAlignment = HorizontalAlignment.Left;
             m.VerticalAlignment = VerticalAlignment.Top;
             // The Tag links the rectangle to the text run it covers.
@@ -567,6 +584,28 @@ namespace Galvavio.Silverlight
         public void RemoveElementFromSelectionCanvas(UIElement element)
         {
             this.selectionCanvas.Children.Remove(element);
+        }
+
+        /// <summary>
+        /// Text of the highlighted runs in reading order: a run on the baseline of the one before
+        /// follows it after a space, any other starts a new line. Empty when nothing is selected.
+        /// </summary>
+        public string GetSelectedText()
+        {
+            string text = string.Empty;
+            double lastBaseline = 0;
+            foreach (FrameworkElement element in selectedElements)
+            {
+                TextData textData = (TextData)((SelectionInfo)element.Tag).GeneratingObject;
+                double baseline = textData.Transform.Transform(new Point(textData.X, textData.Y)).Y;
+                if (text.Length > 0)
+                {
+                    text += baseline == lastBaseline ? " " : Environment.NewLine;
+                }
+                text += ((TextBlock)element).Text;
+                lastBaseline = baseline;
+            }
+            return text;
         }
 
 

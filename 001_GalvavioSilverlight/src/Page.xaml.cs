@@ -354,11 +354,21 @@ namespace Galvavio.Silverlight {
         private void copyText() {
             string textToCopy = string.Empty;
 
-            // clipboardData is looked up as a window property of the host page; when it is absent,
-            // clip is null and nothing happens.
-            ScriptObject clip = (ScriptObject)HtmlPage.Window.GetProperty("clipboardData");
-            if (clip != null) {
-                bool result = (bool)clip.Invoke("setData", "text", textToCopy);
+            // The selections of the shown pages, in page order, one page's text per line.
+            Dictionary<int, CustomPage> pages = GetPages();
+            if (pages != null) {
+                foreach (CustomPage customPage in pages.Values.OrderBy(p => p.PageIdx)) {
+                    string selectedText = customPage.GetSelectedText();
+                    if (selectedText.Length > 0) {
+                        textToCopy += (textToCopy.Length > 0 ? Environment.NewLine : string.Empty) + selectedText;
+                    }
+                }
+            }
+            // Silverlight asks the user once for clipboard access; a refusal throws.
+            try {
+                Clipboard.SetText(textToCopy);
+            }
+            catch (System.Security.SecurityException) {
             }
         }
 

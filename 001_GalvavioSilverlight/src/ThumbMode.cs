@@ -255,8 +255,7 @@ namespace Galvavio.Silverlight
 
         private void ScrollToPage(int pageIdx)
         {
-            double scrollableHeightRatio = Page.scrollViewer.ExtentHeight / Page.scrollViewer.ScrollableHeight;
-            Page.thumbnailScrollViewer.ScrollToVerticalOffset(Util.GetScrollOffsetFromPage(m_pageBuilder.GetPageSizesList(), pageIdx, m_zoom, Page.scrollViewer.ScrollableHeight));
+            Page.thumbnailScrollViewer.ScrollToVerticalOffset(Util.GetScrollOffsetFromPage(m_pageBuilder.GetPageSizesList(), pageIdx, m_zoom, Page.thumbnailScrollViewer.ScrollableHeight));
         }
 
         private Page Page

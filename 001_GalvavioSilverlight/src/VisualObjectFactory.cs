@@ -12,8 +12,8 @@ using System.IO;
 
 namespace Galvavio.Silverlight {
     /// <summary>
-    /// Maps each parsed page object to a Silverlight element; the ObjectData is stored in Tag so
-    /// the element can be traced back to its source object.
+    /// Maps each parsed page object to a Silverlight element; the ObjectData is stored in Tag (for
+    /// text inside a SelectionInfo) so the element can be traced back to its source object.
     /// </summary>
     public class VisualObjectFactory : IVisualObjectFactory {
         public VisualObjectFactory() { }
@@ -73,7 +73,8 @@ namespace Galvavio.Silverlight {
         protected internal UIElement GetVisualText(ObjectData objectData) {
             TextData text = (TextData)objectData;
             TextBlock ui = new TextBlock();
-            ui.Tag = text;
+            // CustomPage gives the SelectionIndex when it registers the page's text blocks.
+            ui.Tag = new SelectionInfo() { GeneratingObject = text };
             ObjectData parent = text.Parent;
             ui.VerticalAlignment = VerticalAlignment.Top;
             ui.HorizontalAlignment = HorizontalAlignment.Left;

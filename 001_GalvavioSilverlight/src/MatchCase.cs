@@ -1,0 +1,8 @@
+namespace Galvavio.Silverlight
+{
+    public enum MatchCase
+    {
+        No,
+        Yes
+    }
+}

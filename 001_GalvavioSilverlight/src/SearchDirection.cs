@@ -1,0 +1,8 @@
+namespace Galvavio.Silverlight
+{
+    public enum SearchDirection
+    {
+        Forward,
+        Backward
+    }
+}
