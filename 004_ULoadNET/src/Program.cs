@@ -273,9 +273,8 @@ namespace ULoad.NET
 					lock(this) {
 						if(availableCount > 0)
 							break;
-
-						Thread.Sleep(200);
 					}
+					Thread.Sleep(200);
 				}
 			}
 
@@ -286,9 +285,8 @@ namespace ULoad.NET
 				lock(this) {
 					if(availableCount == noThreads)
 						break;
-
-					Thread.Sleep(200);
 				}
+				Thread.Sleep(200);
 			}
 		}
 	}
