@@ -94,7 +94,7 @@ namespace Galvavio.Silverlight
             }
 
             double top = Util.GetScrollOffsetFromPage(m_pageBuilder.GetPageSizesList(), pageIdx, m_zoom, double.MaxValue);
-            double bottom = top + m_pageBuilder.GetPageSizeByIdx(pageIdx).Height * m_zoom;
+            double bottom = top + m_pageBuilder.GetPageSizeByIdx(pageIdx).Height * m_zoom + 10;
             if (bottom < Page.scrollViewer.VerticalOffset || top > Page.scrollViewer.VerticalOffset + Page.scrollViewer.ViewportHeight)
             {
                 ScrollToPage(pageIdx);

@@ -221,6 +221,8 @@ namespace Galvavio.Silverlight {
         private void LayoutRoot_KeyDown(object sender, KeyEventArgs e) {
             switch(e.Key) {
                 case Key.F3:
+                    if(!onePageMode.IsOpen && !allPagesMode.IsOpen)
+                        break;
                     if(search.SearchDirection == SearchDirection.Forward) {
                         FindNext();
                         toolbarCtrl.setCurrentPageNumber();
@@ -327,9 +329,7 @@ namespace Galvavio.Silverlight {
 
             if(e.Key == Key.PageDown || e.Key == Key.PageUp || e.Key == Key.Up || e.Key == Key.Down)  {
                 if(allPagesMode.IsOpen) {
-                    // The offset is scaled by ExtentHeight / ScrollableHeight before the page
-                    // lookup. If ScrollableHeight is 0, the ratio is infinity or NaN.
-                    int pageNo = Util.GetPageFromScrollPosition(pageBuilder.GetPageSizesList(), scrollViewer.VerticalOffset * percent, allPagesMode.CurrentZoom, 10);
+                    int pageNo = Util.GetPageFromScrollPosition(pageBuilder.GetPageSizesList(), scrollViewer.VerticalOffset, allPagesMode.CurrentZoom, 10);
                     
                     //remember the new page no.
                     allPagesMode.GoToPage(pageNo);

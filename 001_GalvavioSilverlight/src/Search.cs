@@ -29,6 +29,7 @@ namespace Galvavio.Silverlight
         string lastSearchedText = string.Empty;
 
         WordsMap wordsMap;
+        CustomPage wordsMapPage;
         List<Pair> findWordsInfoList = new List<Pair>();
 
         Dictionary<Rectangle, int> findRectangleList = new Dictionary<Rectangle, int>();
@@ -45,6 +46,11 @@ namespace Galvavio.Silverlight
 
         public void Find(string text)
         {
+            if (text.Split(WordsMap.WordSeparators, StringSplitOptions.RemoveEmptyEntries).Length == 0)
+            {
+                return;
+            }
+
             searchPageIdx = page.getCurrentPageNumber();
 
             this.findRectangleList.Clear();
@@ -61,20 +67,16 @@ namespace Galvavio.Silverlight
             {
                 firstSearchPageIdx = page.getCurrentPageNumber();
 
-                // lastSearchPageIdx is the neighbour of the start page, with wrap at both ends.
-                // With 5 pages, a start of 2 gives 1, a start of 0 gives 4 and a start of 4 gives
-                // 0.
-                if (firstSearchPageIdx == 0)
+                // lastSearchPageIdx is the start page's neighbour against the direction, with wrap
+                // at both ends. With 5 pages, forward from 2 gives 1 and from 0 gives 4, backward
+                // from 2 gives 3 and from 4 gives 0.
+                if (this.searchDirection == SearchDirection.Forward)
                 {
-                    lastSearchPageIdx = page.getPageCount() - 1;
-                }
-                else if (firstSearchPageIdx == page.getPageCount() - 1)
-                {
-                    lastSearchPageIdx = 0;
+                    lastSearchPageIdx = (firstSearchPageIdx + page.getPageCount() - 1) % page.getPageCount();
                 }
                 else
                 {
-                    lastSearchPageIdx = firstSearchPageIdx - 1;
+                    lastSearchPageIdx = (firstSearchPageIdx + 1) % page.getPageCount();
                 }
             }
 
@@ -144,6 +146,8 @@ namespace Galvavio.Silverlight
             {
                 page.onePageMode.GoToPage(page.onePageMode.CurrentPageIdx);
             }
+
+            ScrollToFindWords();
         }
 
         private bool FindNextMatch(string text)
@@ -161,9 +165,9 @@ namespace Galvavio.Silverlight
                 return true;
             }
 
-            // A WordsMap is rebuilt only when the page changes, which lets a repeated Find on the
-            // same page continue from CurrentWordIdx.
-            if (searchPageIdx != previousSearchedPageIdx)
+            // A WordsMap is rebuilt when the page, the text or the page shown at that index changes,
+            // which lets a repeated Find on the same page continue from CurrentWordIdx.
+            if (searchPageIdx != previousSearchedPageIdx || !lastSearchedText.Equals(text, StringComparison.CurrentCulture) || page.GetPages()[searchPageIdx] != wordsMapPage)
             {
                 previousSearchedPageIdx = searchPageIdx;
                 if (page.allPagesMode.IsOpen)
@@ -175,7 +179,8 @@ namespace Galvavio.Silverlight
                 {
                     page.onePageMode.GoToPage(searchPageIdx);
                 }
-                wordsMap = new WordsMap(page.GetPages()[searchPageIdx]);
+                wordsMapPage = page.GetPages()[searchPageIdx];
+                wordsMap = new WordsMap(wordsMapPage);
 
                 // The start index sits one step outside the word range, -1 going forward or Count
                 // going backward. That way the first step lands on the first or the last word.
@@ -380,9 +385,13 @@ namespace Galvavio.Silverlight
 
         public void ClearPagesForFindRectangles()
         {
+            Dictionary<int, CustomPage> pages = page.GetPages();
             foreach (Rectangle rectangle in findRectangleList.Keys)
             {
-                page.GetPages()[findRectangleList[rectangle]].RemoveElementFromSelectionCanvas(rectangle);
+                if (pages != null && pages.ContainsKey(findRectangleList[rectangle]))
+                {
+                    pages[findRectangleList[rectangle]].RemoveElementFromSelectionCanvas(rectangle);
+                }
             }
             findRectangleList.Clear();
         }
@@ -406,6 +415,21 @@ namespace Galvavio.Silverlight
 
         private void ScrollToFindWords()
         {
+            Rectangle rectangle = GetFirstRectangleFromPage(searchPageIdx);
+            if (rectangle == null)
+            {
+                return;
+            }
+
+            if (page.allPagesMode.IsOpen)
+            {
+                page.allPagesMode.ScrollToXY(Canvas.GetLeft(rectangle), Canvas.GetTop(rectangle));
+            }
+
+            if (page.onePageMode.IsOpen)
+            {
+                page.onePageMode.ScrollToXY(Canvas.GetLeft(rectangle), Canvas.GetTop(rectangle));
+            }
         }
     }
 }

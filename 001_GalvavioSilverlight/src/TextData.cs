@@ -160,6 +160,7 @@ namespace Galvavio.Silverlight
         /// <returns>A list of generated UyIELements for this ObjectData.</returns>
         public override List<UIElement> GetVisualElement(PluginsBridge pluginsBridge)
         {
+            m_clip = (Geometry)pluginsBridge.GetVisualElement(m_clipData);
             // Extensions get to change this item before its element is built, so the order of
             // these two calls matters.
             pluginsBridge.CustomizeObjectData(this);

@@ -83,6 +83,7 @@ namespace Galvavio.Silverlight {
             ui.FontFamily = text.FontFamily;
             ui.FontSource = text.FontSource;
             ui.FontStyle = text.FontStyle;
+            ui.FontWeight = text.FontWeight;
             ui.Foreground = text.Foreground;
             ui.Text = text.Text;
             MatrixTransform mt = new MatrixTransform();

@@ -33,71 +33,88 @@ namespace SLMitsuControls
     }
 
     /// <summary>
-    /// Two-page book: an even page on the left and the page after it on the right.
+    /// Two-page book whose right-hand pages are the even ones: page 0 alone on the right, then
+    /// spreads of pages 2s-1 (left) and 2s (right).
     /// </summary>
     public class UCBook : UserControl
     {
         private IDataProvider m_dataProvider;
-        private int m_leftPageIdx;
+        private int m_spreadIdx;
         private bool m_turning;
-        private StackPanel m_spread = new StackPanel();
+        private Grid m_spread = new Grid();
         private ScaleTransform m_fold = new ScaleTransform();
 
         public UCBook()
         {
-            m_spread.Orientation = Orientation.Horizontal;
-            m_spread.HorizontalAlignment = HorizontalAlignment.Center;
+            m_spread.ColumnDefinitions.Add(new ColumnDefinition());
+            m_spread.ColumnDefinitions.Add(new ColumnDefinition());
             m_spread.RenderTransformOrigin = new Point(0.5, 0.5);
             m_spread.RenderTransform = m_fold;
             Content = m_spread;
         }
 
         /// <summary>
-        /// Shows the first two pages of dataProvider.
+        /// Shows the first spread of dataProvider: page 0 alone on the right.
         /// </summary>
         public void SetData(IDataProvider dataProvider)
         {
             m_dataProvider = dataProvider;
-            ShowPages(0);
+            ShowSpread(0);
         }
 
         /// <summary>
-        /// Turns to the next two pages in duration milliseconds; nothing on the last spread.
+        /// Turns to the next spread in duration milliseconds; nothing on the last spread.
         /// </summary>
         public void AnimateToNextPage(int duration)
         {
-            if (m_leftPageIdx + 2 < m_dataProvider.GetCount())
+            if (2 * m_spreadIdx + 1 < m_dataProvider.GetCount())
             {
-                Turn(m_leftPageIdx + 2, duration);
+                Turn(m_spreadIdx + 1, duration);
             }
         }
 
         /// <summary>
-        /// Turns back two pages in duration milliseconds; nothing on the first spread.
+        /// Turns back one spread in duration milliseconds; nothing on the first spread.
         /// </summary>
         public void AnimateToPreviousPage(int duration)
         {
-            if (m_leftPageIdx >= 2)
+            if (m_spreadIdx > 0)
             {
-                Turn(m_leftPageIdx - 2, duration);
+                Turn(m_spreadIdx - 1, duration);
             }
         }
 
-        private void ShowPages(int leftPageIdx)
+        /// <summary>
+        /// Shows spread spreadIdx, the right (even) page fetched before the left one.
+        /// </summary>
+        private void ShowSpread(int spreadIdx)
         {
-            m_leftPageIdx = leftPageIdx;
+            m_spreadIdx = spreadIdx;
             m_spread.Children.Clear();
-            for (int i = leftPageIdx; i < leftPageIdx + 2 && i < m_dataProvider.GetCount(); i++)
+            ShowPage(2 * spreadIdx, 1, HorizontalAlignment.Left);
+            ShowPage(2 * spreadIdx - 1, 0, HorizontalAlignment.Right);
+        }
+
+        /// <summary>
+        /// Puts page pageIdx, when the book has it, against the spine in column column.
+        /// </summary>
+        private void ShowPage(int pageIdx, int column, HorizontalAlignment alignment)
+        {
+            if (pageIdx < 0 || pageIdx >= m_dataProvider.GetCount())
             {
-                m_spread.Children.Add((UIElement)m_dataProvider.GetItem(i));
+                return;
             }
+            FrameworkElement page = (FrameworkElement)m_dataProvider.GetItem(pageIdx);
+            page.HorizontalAlignment = alignment;
+            Grid.SetColumn(page, column);
+            m_spread.Children.Add(page);
         }
 
         /// <summary>
         /// Folds the spread shut in the first half of duration, swaps the pages and unfolds it in
         /// the second half. A turn asked for while one runs is dropped.
         /// </summary>
-        private void Turn(int leftPageIdx, int duration)
+        private void Turn(int spreadIdx, int duration)
         {
             if (m_turning)
             {
@@ -108,7 +125,7 @@ namespace SLMitsuControls
             Storyboard foldShut = Fold(1, 0, duration / 2);
             foldShut.Completed += delegate
             {
-                ShowPages(leftPageIdx);
+                ShowSpread(spreadIdx);
                 Storyboard unfold = Fold(0, 1, duration - duration / 2);
                 unfold.Completed += delegate { m_turning = false; };
                 unfold.Begin();
