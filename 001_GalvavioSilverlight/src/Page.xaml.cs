@@ -325,8 +325,6 @@ namespace Galvavio.Silverlight {
         /// </summary>
         private void scrollViewer_KeyUp(object sender, KeyEventArgs e) {
             
-            double percent = scrollViewer.ExtentHeight / scrollViewer.ScrollableHeight;
-
             if(e.Key == Key.PageDown || e.Key == Key.PageUp || e.Key == Key.Up || e.Key == Key.Down)  {
                 if(allPagesMode.IsOpen) {
                     int pageNo = Util.GetPageFromScrollPosition(pageBuilder.GetPageSizesList(), scrollViewer.VerticalOffset, allPagesMode.CurrentZoom, 10);
