@@ -52,6 +52,8 @@ namespace Galvavio.Silverlight
                     }
                 }
             }
+            reader.Close();
+            stream.Close();
 
             return reflectionAssemblies;
         }

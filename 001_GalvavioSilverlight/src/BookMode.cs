@@ -67,6 +67,12 @@ namespace Galvavio.Silverlight
 		/// <returns></returns>
         public object GetItem(int index)
         {
+            // A cached frame already has its divider line.
+            if (m_pagesFrames.ContainsKey(index))
+            {
+                return m_pagesFrames[index];
+            }
+
             // The page frame must be loaded before the divider line is attached to it.
             LoadPage(index);
 
@@ -84,7 +90,7 @@ namespace Galvavio.Silverlight
             line.Y2 = m_pagesFrames[index].Height;
             line.Stroke = new SolidColorBrush(Colors.Gray);
             line.StrokeThickness = 1;
-            // Each call adds another divider line to the cached frame.
+            // The divider line is added once, to the newly loaded frame.
             m_pagesFrames[index].Children.Add(line);
 
             return m_pagesFrames[index];
@@ -273,8 +279,9 @@ namespace Galvavio.Silverlight
                 Page.thumbMode.Close();
             }
 
-            // Only shrinks, never enlarges: with 1000-wide space and 600-wide pages, zoom becomes
-            // 500/600, about 0.83.
+            // Starts from 1 on every open and only shrinks, never enlarges: with 1000-wide space
+            // and 600-wide pages, zoom becomes 500/600, about 0.83.
+            m_zoom = 1;
             if (m_pageBuilder.GetPageSizeByIdx(0).Width > width / 2)
             {
                 m_zoom = width / 2 / m_pageBuilder.GetPageSizeByIdx(0).Width;

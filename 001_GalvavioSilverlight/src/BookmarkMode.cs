@@ -76,7 +76,9 @@ namespace Galvavio.Silverlight {
     private object BuildeTreeVisual(BookmarkNode bookmarkNode) {
       TreeViewItem item = new TreeViewItem();
       item.IsExpanded = true;
-      // Both the item and the header text use one handler, which casts sender to TextBlock.
+      // Both the item and the header text use one handler, which reads the node from the
+      // sender's Tag.
+      item.Tag = bookmarkNode;
       item.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(bookmarkText_MouseLeftButtonDown);
 
       TextBlock tb = new TextBlock();
@@ -99,13 +101,16 @@ namespace Galvavio.Silverlight {
     }
 
     /// <summary>
-    /// Book and grid modes ignore bookmark clicks.
+    /// Book and grid modes ignore bookmark clicks. A click on an item itself is marked handled, so
+    /// the parent items it bubbles through next do not move to their own bookmarks; a click on the
+    /// header text is left to the item's own handling (focus, expand on a double click).
     /// </summary>
     private void bookmarkText_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e) {
       if(this.Page.bookMode.IsOpen || this.Page.gridMode.IsOpen)
         return;
 
-      BookmarkNode bmNode = (BookmarkNode)((TextBlock)sender).Tag;
+      BookmarkNode bmNode = (BookmarkNode)((System.Windows.FrameworkElement)sender).Tag;
+      e.Handled = sender is TreeViewItem;
 
       if(this.Page.onePageMode.IsOpen) {
         this.Page.onePageMode.GoToPage(bmNode.PageIdx);

@@ -74,8 +74,8 @@ namespace Galvavio.Silverlight
         {
             if (attributes.ContainsKey("x") && attributes.ContainsKey("y"))
             {
-                m_x = Convert.ToDouble(attributes["x"]);
-                m_y = Convert.ToDouble(attributes["y"]);
+                m_x = Convert.ToDouble(attributes["x"], System.Globalization.CultureInfo.InvariantCulture);
+                m_y = Convert.ToDouble(attributes["y"], System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 

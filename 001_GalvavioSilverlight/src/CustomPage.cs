@@ -523,7 +523,7 @@ namespace Galvavio.Silverlight
             {
                 MatrixTransform originalZoom = new MatrixTransform();
                 originalZoom.Matrix = new Matrix(zoom / this.m_zoom, 0, 0, zoom / m_zoom, 0, 0);
-                child.RenderTransform = Page.multiply(originalZoom, (MatrixTransform)child.RenderTransform);
+                child.RenderTransform = Page.multiply((MatrixTransform)child.RenderTransform, originalZoom);
             }
             this.m_zoom = zoom;
             // The inner grid only grows with zoom above 1; it is never shrunk.

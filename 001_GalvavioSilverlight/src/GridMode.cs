@@ -206,8 +206,8 @@ namespace Galvavio.Silverlight
             double pageWidth = m_pageBuilder.GetPageSizeByIdx(0).Width * m_zoom;
             double pageHeight = m_pageBuilder.GetPageSizeByIdx(0).Height * m_zoom;
             // The column count comes from the first page's size: an 800-wide viewport with
-            // 200-wide thumbnails gives (790)/(210) = 3 columns.
-            horizontalThumbnailNumber = (int)((Page.scrollablePage.ActualWidth - 10) / (pageWidth + 10));
+            // 200-wide thumbnails gives (790)/(210) = 3 columns, and a narrower one still 1.
+            horizontalThumbnailNumber = Math.Max(1, (int)((Page.scrollablePage.ActualWidth - 10) / (pageWidth + 10)));
 
             // Rows round up, so 10 pages in 3 columns need 4 rows.
             verticalThumbnailNumber = m_pageBuilder.PagesCount() / horizontalThumbnailNumber;

@@ -371,7 +371,8 @@ namespace Galvavio.Silverlight {
         }
 
         /// <summary>
-        /// Combines two affine matrices into a new transform. Both inputs are left unchanged.
+        /// Combines two affine matrices into a new transform that applies transform1 and then
+        /// transform2. Both inputs are left unchanged.
         /// </summary>
         public static MatrixTransform multiply(MatrixTransform transform1, MatrixTransform transform2) {
 
@@ -400,10 +401,9 @@ namespace Galvavio.Silverlight {
             newM.M12 = a * h + b * j;
             newM.M21 = c * g + d * i;
             newM.M22 = c * h + d * j;
-            // offsetX = a*k + b*l + e  
-            // offsetY = c*k + d*l + f  
-            newM.OffsetX = a * k + b * l + e;
-            newM.OffsetY = c * k + d * l + f;
+            // The offset row is m1's offset taken through m2, plus m2's offset.
+            newM.OffsetX = e * g + f * i + k;
+            newM.OffsetY = e * h + f * j + l;
 
 
             MatrixTransform result = new MatrixTransform() { Matrix = newM };

@@ -106,9 +106,9 @@ namespace Galvavio.Silverlight
             int pageEnd = xmlText.IndexOf("</page>") + "</page>".Length;
             //in the case when there is a page tag that is not closed
             int pageSelfClosingTagIndex = xmlText.IndexOf("<page", pageStart + "<page".Length);
-            // Another "<page" before the first "</page>" means this page has no closing tag, so it
-            // ends at its own "/>".
-            if (pageSelfClosingTagIndex < pageEnd && pageSelfClosingTagIndex != -1)
+            // Another "<page" before the first "</page>", or no "</page>" at all, means this page
+            // has no closing tag, so it ends at its own "/>".
+            if ((pageSelfClosingTagIndex < pageEnd && pageSelfClosingTagIndex != -1) || (pageStart != -1 && pageEnd < "</page>".Length))
                 pageEnd = xmlText.IndexOf("/>", pageStart) + "/>".Length;
 
             //parse the resource groups

@@ -32,10 +32,11 @@ namespace Galvavio.Silverlight
                     Type[] interfaces = exportedType.GetInterfaces();
                     foreach (Type iterfaceType in interfaces)
                     {
-                        // Every exported type whose interfaces include IAddin is instantiated.
+                        // Every exported class whose interfaces include IAddin is instantiated,
+                        // except abstract ones and interfaces, which have no instances.
                         // Activator.CreateInstance throws for a type that has no public
-                        // parameterless constructor or that is abstract.
-                        if (iterfaceType == typeof(IAddin))
+                        // parameterless constructor.
+                        if (iterfaceType == typeof(IAddin) && !exportedType.IsAbstract)
                         {
                             object exportedTypeObj = Activator.CreateInstance(exportedType);
                             IAddin addinObj = (IAddin)exportedTypeObj;

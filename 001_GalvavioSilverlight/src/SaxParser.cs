@@ -283,7 +283,7 @@ namespace Galvavio.Silverlight
                         if (!key.Equals("id"))
                         {
                             char c = (char)Convert.ToByte(key.Remove(0, 1));
-                            fontResourceMap[fontId].charWidth[c] = Convert.ToDouble(attributes[key]);
+                            fontResourceMap[fontId].charWidth[c] = Convert.ToDouble(attributes[key], CultureInfo.InvariantCulture);
                         }
                     }
                     break;
@@ -335,7 +335,7 @@ namespace Galvavio.Silverlight
                     break;
                 case "chart":
                     // Only the listed chart types create a node; any other or missing "t" pushes
-                    // nothing.
+                    // the parent again, so the end tag pops that copy and the parent stays on top.
                     if (attributes.ContainsKey("t"))
                     {
                         switch (attributes["t"])
@@ -375,10 +375,18 @@ namespace Galvavio.Silverlight
                                 objectStack.Peek().AddChildren(areaChartData);
                                 objectStack.Push(areaChartData);
                                 break;
+                            default:
+                                objectStack.Push(objectStack.Peek());
+                                break;
                         }
+                    }
+                    else
+                    {
+                        objectStack.Push(objectStack.Peek());
                     }
                     break;
                 case "chart-element":
+                    // Same rule as "chart" for a type not listed.
                     if (attributes.ContainsKey("t"))
                     {
                         switch (attributes["t"])
@@ -423,7 +431,14 @@ namespace Galvavio.Silverlight
                                 objectStack.Peek().AddChildren(areaChartElement);
                                 objectStack.Push(areaChartElement);
                                 break;
+                            default:
+                                objectStack.Push(objectStack.Peek());
+                                break;
                         }
+                    }
+                    else
+                    {
+                        objectStack.Push(objectStack.Peek());
                     }
                     break;
                 case "t":

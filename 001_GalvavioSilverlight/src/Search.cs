@@ -119,8 +119,9 @@ namespace Galvavio.Silverlight
             {
                 page.Dispatcher.BeginInvoke(ShowNotFoundTextMessage);
 
-                //for displaying all pixels of selected rectangle
-                wordsMap.CurrentWordIdx = -1;
+                // The next Find on this page starts over from the first word going forward, or
+                // from the last word going backward.
+                wordsMap.CurrentWordIdx = this.searchDirection == SearchDirection.Forward ? -1 : wordsMap.Words.Count;
 
                 if (page.allPagesMode.IsOpen)
                 {

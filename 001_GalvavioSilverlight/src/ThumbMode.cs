@@ -220,7 +220,8 @@ namespace Galvavio.Silverlight
         private void EraseAllPages()
         {
             // Clearing the stack panel also removes the placeholders, so Open must rebuild them
-            // before loading pages.
+            // before loading pages. The window bounds go back to their starting values with the
+            // pages.
             m_stackFrame.Children.Clear();
             foreach (CustomPage page in m_pages.Values)
             {
@@ -228,6 +229,7 @@ namespace Galvavio.Silverlight
                 page.RemoveMouseEnterEventHandler(pageObject_MouseEnter);
             }
             m_pages.Clear();
+            m_maxLastPageIdx = m_minLastPageIdx = 0;
         }
 
         private void InitializeVisualMode()

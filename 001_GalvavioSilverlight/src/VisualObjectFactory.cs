@@ -173,6 +173,7 @@ namespace Galvavio.Silverlight {
         protected internal UIElement GetVisualLine(ObjectData objectData) {
             var ui = new System.Windows.Shapes.Line();
             LineData lineData = (LineData)objectData;
+            ui.Tag = lineData;
             
 
             MatrixTransform mt = new MatrixTransform();
@@ -197,6 +198,7 @@ namespace Galvavio.Silverlight {
         protected internal UIElement GetVisualEllipse(ObjectData  objectData) {
             EllipseData  ellipseData = (EllipseData)objectData;
             Ellipse ui = new System.Windows.Shapes.Ellipse();
+            ui.Tag =  ellipseData;
             ui.VerticalAlignment =  VerticalAlignment.Top;
             ui.HorizontalAlignment =  HorizontalAlignment.Left;
             Matrix m =  ellipseData.Transform;
@@ -282,10 +284,11 @@ namespace Galvavio.Silverlight {
                 }
                 
             }
-            // After the loop, the pending figure is added only when nothing was committed earlier.
-            // In that case it is marked closed so that a single unterminated outline still fills.
-            if (geometry.Figures.Count == 0) {
-                pf.IsClosed = true;
+            // After the loop, the pending figure is added when it has segments or when nothing was
+            // committed earlier. It stays open like the figures a point commits, unless it is the
+            // only one: then it is marked closed so that a single unterminated outline still fills.
+            if (geometry.Figures.Count == 0 || pf.Segments.Count > 0) {
+                pf.IsClosed = geometry.Figures.Count == 0;
                 geometry.Figures.Add(pf);
             }
             ui.Data = geometry;
@@ -372,8 +375,9 @@ namespace Galvavio.Silverlight {
                 }
 
             }
-            // Unlike paths, a lone pending clip figure is added without being marked closed.
-            if (geometry.Figures.Count == 0) {
+            // As for paths, the pending figure is added when it has segments or is the only one,
+            // but it is never marked closed.
+            if (geometry.Figures.Count == 0 || pf.Segments.Count > 0) {
                 geometry.Figures.Add(pf);
             }
 
