@@ -28,6 +28,10 @@ namespace Galvavio.Ultrascale
         /// </summary>
         private int commandType = -1;
         private int pageCount = -1;
+        /// <summary>
+        /// The input stream whose page count pageCount holds.
+        /// </summary>
+        private Stream pageCountInput = null;
 
         /// <summary>
         /// Creates an instance of Ultrascale utilization engine.
@@ -367,6 +371,15 @@ namespace Galvavio.Ultrascale
                 if (ex.ErrorCode == 10054)
                 {
                     Thread.Sleep(100);
+                    // The first attempt has read the template and language streams too.
+                    if (parameters.TemplateStream != null)
+                    {
+                        parameters.TemplateStream.Seek(0, SeekOrigin.Begin);
+                    }
+                    if (parameters.LanguageStream != null)
+                    {
+                        parameters.LanguageStream.Seek(0, SeekOrigin.Begin);
+                    }
                     this.renderRemote(inputStream, outputStream, parameters);
                     return;
                 }
@@ -537,6 +550,7 @@ namespace Galvavio.Ultrascale
             if (receiver != null)
             {
                 this.pageCount = receiver.getPageCount();
+                this.pageCountInput = inputStream;
             }
 
             if (receiver != null && receiver.ReceiveError != null)
@@ -558,20 +572,26 @@ namespace Galvavio.Ultrascale
         /// </param>
         private int getPageCount(Stream inputStream, RenderingParameters parameters)
         {
-            if (this.pageCount != -1)
+            if (this.pageCount != -1 && this.pageCountInput == inputStream)
                 return this.pageCount;
 
             MemoryStream outputStream = new MemoryStream();
             this.commandType = (int)SocketMessageId.SMID_ComputePageCount;
-            this.renderRemote(inputStream, outputStream, parameters);
-            this.commandType = -1;
+            try
+            {
+                this.renderRemote(inputStream, outputStream, parameters);
+            }
+            finally
+            {
+                this.commandType = -1;
+            }
 
             // Read the page number from the outputStream
             outputStream.Seek(0, SeekOrigin.Begin);
             using (TextReader r = new StreamReader(outputStream))
             {
                 // Read the page count from the first row.
-                string firstLine = r.ReadLine();
+                string firstLine = r.ReadLine() ?? "";
                 firstLine = firstLine.Trim();
 
                 // Try to parse the page count.
@@ -583,6 +603,7 @@ namespace Galvavio.Ultrascale
             }
 
             // Conversion failed.
+            this.pageCount = -1;
             return this.pageCount;
         }
 
@@ -632,7 +653,7 @@ namespace Galvavio.Ultrascale
                 toSend = "";
             }
 
-            if (toSend.Length > fixedWidth)
+            if (Encoding.UTF8.GetByteCount(toSend) > fixedWidth)
             {
                 throw new Exception("Internal error.");
             }
@@ -721,7 +742,7 @@ namespace Galvavio.Ultrascale
                         s.Send(buffer, i, SocketFlags.None);
                     }
                 }
-                while (i >= buffer.Length);
+                while (i > 0);
             }
 
             // Send the 'END DATA' marker

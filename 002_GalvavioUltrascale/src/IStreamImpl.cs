@@ -15,7 +15,7 @@ namespace Galvavio.Ultrascale
         private const int STREAM_SEEK_END = 2;
 
         Stream netStream;
-        int pos;
+        long pos;
 
         public IStreamImpl(Stream netStream)
         {
@@ -63,13 +63,13 @@ namespace Galvavio.Ultrascale
             switch (dwOrigin)
             {
                 case STREAM_SEEK_SET:
-                    this.pos = (int)this.netStream.Seek(dlibMove, SeekOrigin.Begin);
+                    this.pos = this.netStream.Seek(dlibMove, SeekOrigin.Begin);
                     break;
                 case STREAM_SEEK_CUR:
-                    this.pos = (int)this.netStream.Seek(dlibMove, SeekOrigin.Current);
+                    this.pos = this.netStream.Seek(dlibMove, SeekOrigin.Current);
                     break;
                 case STREAM_SEEK_END:
-                    this.pos = (int)this.netStream.Seek(dlibMove, SeekOrigin.End);
+                    this.pos = this.netStream.Seek(dlibMove, SeekOrigin.End);
                     break;
                 default:
                     throw new Exception("Invalid seek origin.");

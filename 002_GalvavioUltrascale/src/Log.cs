@@ -104,10 +104,14 @@ namespace Galvavio.Ultrascale
         {
             try
             {
-                if (stm == null)
+                lock (typeof(Log))
                 {
-                    stm = new FileStream(Settings.Log.LogFile, FileMode.Append, FileAccess.Write,
-                                                    FileShare.Read | FileShare.Delete, 1024, FileOptions.RandomAccess);
+                    if (stm == null)
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(Settings.Log.LogFile));
+                        stm = new FileStream(Settings.Log.LogFile, FileMode.Append, FileAccess.Write,
+                                                        FileShare.Read | FileShare.Delete, 1024, FileOptions.RandomAccess);
+                    }
                 }
 
                 int pid = Process.GetCurrentProcess().Id;

@@ -73,7 +73,7 @@ namespace Galvavio.Ultrascale
                 while (true)
                 {
                     // Receive the next message.
-                    val = this.s.Receive(buff, Marshal.SizeOf(typeof(Int32)), SocketFlags.None);
+                    val = this.receive(buff, Marshal.SizeOf(typeof(Int32)));
                     if (val != Marshal.SizeOf(typeof(Int32)))
                     {
                         throw new Exception();
@@ -86,14 +86,14 @@ namespace Galvavio.Ultrascale
                         // Read the descriptor `page count` and store it into a corresponding variable.
 
                         // Read the page count.
-                        if (this.s.Receive(buff, Marshal.SizeOf(typeof(Int32)), SocketFlags.None) != Marshal.SizeOf(typeof(Int32)))
+                        if (this.receive(buff, Marshal.SizeOf(typeof(Int32))) != Marshal.SizeOf(typeof(Int32)))
                         {
                             throw new Exception();
                         }
                         this.pageCount = BitConverter.ToInt32(buff, 0);
 
                         // Read the next message.
-                        if (this.s.Receive(buff, Marshal.SizeOf(typeof(Int32)), SocketFlags.None) != Marshal.SizeOf(typeof(Int32)))
+                        if (this.receive(buff, Marshal.SizeOf(typeof(Int32))) != Marshal.SizeOf(typeof(Int32)))
                         {
                             throw new Exception();
                         }
@@ -110,7 +110,7 @@ namespace Galvavio.Ultrascale
                     {
                         Log.Trace("SMID_SetChallenge received.");
                         // Read the fixed-length challenge (32 bytes)
-                        if (this.s.Receive(buff, 32, SocketFlags.None) != 32)
+                        if (this.receive(buff, 32) != 32)
                         {
                             throw new Exception();
                         }
@@ -128,14 +128,14 @@ namespace Galvavio.Ultrascale
                         Log.Trace("SMID_Seek received.");
 
                         // Read the 'offset' integer
-                        if (this.s.Receive(buff, Marshal.SizeOf(typeof(Int32)), SocketFlags.None) != Marshal.SizeOf(typeof(Int32)))
+                        if (this.receive(buff, Marshal.SizeOf(typeof(Int32))) != Marshal.SizeOf(typeof(Int32)))
                         {
                             throw new Exception();
                         }
                         int offset = BitConverter.ToInt32(buff, 0);
 
                         // Read the 'origin' integer
-                        if (this.s.Receive(buff, Marshal.SizeOf(typeof(Int32)), SocketFlags.None) != Marshal.SizeOf(typeof(Int32)))
+                        if (this.receive(buff, Marshal.SizeOf(typeof(Int32))) != Marshal.SizeOf(typeof(Int32)))
                         {
                             throw new Exception();
                         }
@@ -163,7 +163,7 @@ namespace Galvavio.Ultrascale
                         Log.Trace("SMID_Data received.");
 
                         // Receive a number of bytes as the size of this data packet
-                        if (this.s.Receive(buff, Marshal.SizeOf(typeof(Int32)), SocketFlags.None) != Marshal.SizeOf(typeof(Int32)))
+                        if (this.receive(buff, Marshal.SizeOf(typeof(Int32))) != Marshal.SizeOf(typeof(Int32)))
                         {
                             throw new Exception();
                         }
@@ -188,14 +188,15 @@ namespace Galvavio.Ultrascale
                     {
                         Log.Trace("SMID_ErrorOccured received.");
                         // Read the number of characters in the error
-                        if (this.s.Receive(buff, Marshal.SizeOf(typeof(Int32)), SocketFlags.None) != Marshal.SizeOf(typeof(Int32)))
+                        if (this.receive(buff, Marshal.SizeOf(typeof(Int32))) != Marshal.SizeOf(typeof(Int32)))
                         {
                             throw new Exception();
                         }
                         int toDo = BitConverter.ToInt32(buff, 0) * 2;
 
                         // Receive the error message
-                        int numRecv = this.s.Receive(buff, toDo, SocketFlags.None);
+                        buff = new byte[Math.Max(toDo, buff.Length)];
+                        int numRecv = this.receive(buff, toDo);
                         if (numRecv != toDo)
                         {
                             throw new Exception();
@@ -206,12 +207,13 @@ namespace Galvavio.Ultrascale
                     else if (smid == SocketMessageId.SMID_NOP)
                     {
                         Log.Trace("SMID_NOP received.");
-                        if (this.s.Receive(buff, Marshal.SizeOf(typeof(Int32)), SocketFlags.None) != Marshal.SizeOf(typeof(Int32)))
+                        if (this.receive(buff, Marshal.SizeOf(typeof(Int32))) != Marshal.SizeOf(typeof(Int32)))
                         {
                             throw new Exception();
                         }
                         int toDo = BitConverter.ToInt32(buff, 0) * 2;
-                        int numRecv = this.s.Receive(buff, toDo, SocketFlags.None);
+                        buff = new byte[Math.Max(toDo, buff.Length)];
+                        int numRecv = this.receive(buff, toDo);
                         if (numRecv != toDo)
                         {
                             break;
@@ -234,6 +236,22 @@ namespace Galvavio.Ultrascale
             {
                 this.challengeReceivedEvent.Set();		// Release all threads waiting for challenge arrival if any.
             }
+        }
+
+        /// <summary>
+        /// Receives size bytes into buff; fewer only when the connection ends first.
+        /// </summary>
+        /// <returns>
+        /// The number of bytes received.
+        /// </returns>
+        private int receive(byte[] buff, int size)
+        {
+            int received = 0, n;
+            while (received < size && (n = this.s.Receive(buff, received, size - received, SocketFlags.None)) > 0)
+            {
+                received += n;
+            }
+            return received;
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.Xml;
 using System.Xml.Xsl;
 using System.Collections;
 using System.Reflection;
+using System.Security;
 
 namespace Galvavio.Ultrascale
 {
@@ -161,8 +162,10 @@ namespace Galvavio.Ultrascale
                     //open the file
                     if (File.Exists(path))
                     {
-                        FileStream stm = new FileStream(path, FileMode.Open, FileAccess.Read);
-                        translationXml += getLanguageXml(stm);
+                        using (FileStream stm = new FileStream(path, FileMode.Open, FileAccess.Read))
+                        {
+                            translationXml += getLanguageXml(stm);
+                        }
                     }
                 }
                 else
@@ -243,7 +246,7 @@ namespace Galvavio.Ultrascale
                         if (size != -1)
                         {
                             String value = line.Substring(size + 1, line.Length - size - 1);
-                            retval += "<locale trans-id=\"" + transId + "\" value=\"" + value + "\"/>";
+                            retval += "<locale trans-id=\"" + SecurityElement.Escape(transId) + "\" value=\"" + SecurityElement.Escape(value) + "\"/>";
                         }
                     }
                 }

@@ -41,7 +41,7 @@ namespace Galvavio.Ultrascale
 				byte[] b = new byte[1024];
 				while (true)
 				{
-					if (s.Receive(b, Marshal.SizeOf(typeof(Int32)), SocketFlags.None) != Marshal.SizeOf(typeof(Int32)))
+					if (receive(b, Marshal.SizeOf(typeof(Int32))) != Marshal.SizeOf(typeof(Int32)))
 					{
 						throw new Exception();
 					}
@@ -54,7 +54,7 @@ namespace Galvavio.Ultrascale
 					if (id == SocketMessageId.SMID_SetChallenge)
 					{
 						Log.Trace("SMID_SetChallenge received.");
-						if (s.Receive(b, 32, SocketFlags.None) != 32)
+						if (receive(b, 32) != 32)
 						{
 							throw new Exception();
 						}
@@ -69,12 +69,12 @@ namespace Galvavio.Ultrascale
 					if (id == SocketMessageId.SMID_Seek)
 					{
 						Log.Trace("SMID_Seek received.");
-						if (s.Receive(b, Marshal.SizeOf(typeof(Int32)), SocketFlags.None) != Marshal.SizeOf(typeof(Int32)))
+						if (receive(b, Marshal.SizeOf(typeof(Int32))) != Marshal.SizeOf(typeof(Int32)))
 						{
 							throw new Exception();
 						}
 						int offset = BitConverter.ToInt32(b, 0);
-						if (s.Receive(b, Marshal.SizeOf(typeof(Int32)), SocketFlags.None) != Marshal.SizeOf(typeof(Int32)))
+						if (receive(b, Marshal.SizeOf(typeof(Int32))) != Marshal.SizeOf(typeof(Int32)))
 						{
 							throw new Exception();
 						}
@@ -107,7 +107,7 @@ namespace Galvavio.Ultrascale
 					if (id == SocketMessageId.SMID_Data)
 					{
 						Log.Trace("SMID_Data received.");
-						if (s.Receive(b, Marshal.SizeOf(typeof(Int32)), SocketFlags.None) != Marshal.SizeOf(typeof(Int32)))
+						if (receive(b, Marshal.SizeOf(typeof(Int32))) != Marshal.SizeOf(typeof(Int32)))
 						{
 							throw new Exception();
 						}
@@ -130,12 +130,13 @@ namespace Galvavio.Ultrascale
 					else if (id == SocketMessageId.SMID_ErrorOccured)
 					{
 						Log.Trace("SMID_ErrorOccured received.");
-						if (s.Receive(b, Marshal.SizeOf(typeof(Int32)), SocketFlags.None) != Marshal.SizeOf(typeof(Int32)))
+						if (receive(b, Marshal.SizeOf(typeof(Int32))) != Marshal.SizeOf(typeof(Int32)))
 						{
 							throw new Exception();
 						}
 						Int32 numBytes = BitConverter.ToInt32(b, 0) * 2;
-						int n = s.Receive(b, numBytes, SocketFlags.None);
+						b = new byte[Math.Max(numBytes, b.Length)];
+						int n = receive(b, numBytes);
 						if (n != numBytes)
 						{
 							throw new Exception();
@@ -146,12 +147,13 @@ namespace Galvavio.Ultrascale
 					else if (id == SocketMessageId.SMID_NOP)
 					{
 						Log.Trace("SMID_NOP received.");
-						if (s.Receive(b, Marshal.SizeOf(typeof(Int32)), SocketFlags.None) != Marshal.SizeOf(typeof(Int32)))
+						if (receive(b, Marshal.SizeOf(typeof(Int32))) != Marshal.SizeOf(typeof(Int32)))
 						{
 							throw new Exception();
 						}
 						Int32 numBytes = BitConverter.ToInt32(b, 0) * 2;
-						int n = s.Receive(b, numBytes, SocketFlags.None);
+						b = new byte[Math.Max(numBytes, b.Length)];
+						int n = receive(b, numBytes);
 						if (n != numBytes)
 						{
 							throw new Exception();
@@ -172,6 +174,17 @@ namespace Galvavio.Ultrascale
 			{
 				challengeReceivedEvent.Set();
 			}
+		}
+
+		// Receives size bytes into buff; fewer only when the connection ends first.
+		int receive(byte[] buff, int size)
+		{
+			int received = 0, n;
+			while (received < size && (n = s.Receive(buff, received, size - received, SocketFlags.None)) > 0)
+			{
+				received += n;
+			}
+			return received;
 		}
 
 		public byte[] EncryptChallenge(byte[] key)

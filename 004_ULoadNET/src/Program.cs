@@ -150,6 +150,11 @@ namespace ULoad.NET
 					{
 						// An unquoted input name ends at the first space, tab or apostrophe.
 						pos = line.IndexOfAny(" \t'".ToCharArray(), 1);
+
+						// A line with no output name ends parsing, as an unterminated quote does.
+						if(pos == -1)
+							return loadArray;
+
 						inputFile = line.Substring(0, pos).Trim();
 					}
 					
@@ -157,9 +162,16 @@ namespace ULoad.NET
 					// name.
 					line = line.Substring(pos+1).Trim();
 
+					if(line.Length == 0)
+						return loadArray;
+
 					if(line[0] == '"')
 					{
 						pos = line.IndexOf('"', 1);
+
+						if(pos == -1)
+							return loadArray;
+
 						outputFile = line.Substring(1, pos-1).Trim();
 					}
 					else
@@ -233,7 +245,7 @@ namespace ULoad.NET
 							serverPort);
 						break;
 					case "-t" :
-						noThreads = int.Parse(args[i+1]);
+						noThreads = Math.Max(1, int.Parse(args[i+1]));
 						Console.Out.WriteLine("Number of threads set to {0}.",
 							noThreads);
 						break;

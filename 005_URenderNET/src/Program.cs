@@ -193,6 +193,10 @@ namespace URender.NET
 						// Without merge, each input opens and truncates its own output file.
 						if( p.MergeContextID == null || mergeOutFileStream == null )
 						{
+							if( mergeOutFileStream != null )
+							{
+								mergeOutFileStream.Close();
+							}
 							mergeOutFileStream = new FileStream( outFile, FileMode.Create, FileAccess.Write );
 						}
 					}
@@ -200,6 +204,7 @@ namespace URender.NET
 					Engine urender = new Engine();
 
 					urender.Render( inFileStream, mergeOutFileStream, p );
+					inFileStream.Close();
 				
 					DateTime bottom = DateTime.Now;
 
@@ -207,10 +212,24 @@ namespace URender.NET
 
 					Console.WriteLine( "Took {0:0.000} seconds", duration.TotalSeconds );
 				}
+
+				if( mergeOutFileStream != null )
+				{
+					mergeOutFileStream.Close();
+				}
+				if( p.TemplateStream != null )
+				{
+					p.TemplateStream.Close();
+				}
+				if( p.LanguageStream != null )
+				{
+					p.LanguageStream.Close();
+				}
 			}
 			catch( System.Exception ex )
 			{
 				Console.Error.WriteLine( "Error: " + ex.Message );
+				Environment.ExitCode = 1;
 			}
 		}
 
@@ -597,6 +616,7 @@ namespace URender.NET
 							else
 							{
 								Console.Out.WriteLine( "Valid values for encryption strength are 128 and 40. Encryption strength could not be set." );
+								encryptionStrength = 0;
 							}
 						}
 

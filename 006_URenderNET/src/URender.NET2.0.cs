@@ -197,6 +197,10 @@ namespace URender.NET
                                 //if this is not a part of a merge operation,
                                 //or if the output stream is not set (this is the first operation)
                                 //we want to crate a FileStream
+                                if (outputByteStream != null)
+                                {
+                                    outputByteStream.Close();
+                                }
                                 outputByteStream = new FileStream(currentOutputFile, FileMode.Create, FileAccess.Write);
                             }
                         }
@@ -207,11 +211,25 @@ namespace URender.NET
                         Engine engine = new Engine();
 
                         engine.Render(inputByteStream, outputByteStream, renderingParams);
+                        inputByteStream.Close();
 
                         DateTime end = DateTime.Now;
                         TimeSpan length = end - start;
                         Console.WriteLine("Took {0:0.000} seconds", length.TotalSeconds);
            
+                }
+
+                if (outputByteStream != null)
+                {
+                    outputByteStream.Close();
+                }
+                if (renderingParams.TemplateStream != null)
+                {
+                    renderingParams.TemplateStream.Close();
+                }
+                if (renderingParams.LanguageStream != null)
+                {
+                    renderingParams.LanguageStream.Close();
                 }
             }
             catch (Exception e)
@@ -219,6 +237,7 @@ namespace URender.NET
                 // Only the message is printed, with no stack trace. Files already written before
                 // the failure stay on disk.
                 Console.Error.WriteLine("Error: " + e.Message);
+                Environment.ExitCode = 1;
             }
         }
                  
@@ -289,7 +308,7 @@ namespace URender.NET
             Engine.PDFFlags pdfFlags = 0;
             Engine.PDFPermissionFlags pdfPermissionFlags = 0;
 
-            // This stays 0 unless pdfencryptionstrength is given.
+            // This stays 0 unless pdfencryptionstrength is given as 40 or 128.
             int pdfEncryptionStrength=0;
 
             //default resolver type
@@ -521,6 +540,7 @@ namespace URender.NET
                                  else
                                  {
                                     Console.Out.WriteLine("Valid values for encryption strength are 128 and 40. Encryption strength could not be set.");
+                                    pdfEncryptionStrength = 0;
                                  }
                                  break;
 

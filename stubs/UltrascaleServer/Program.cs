@@ -373,7 +373,7 @@ namespace UltrascaleServer
         }
 
         /// <summary>
-        /// Sends the error in one piece: the client reads it with a single receive into 1024 bytes.
+        /// Sends the error, cut to 512 characters, in one piece.
         /// </summary>
         void sendError(string error)
         {

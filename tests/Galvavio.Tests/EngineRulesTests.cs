@@ -5,6 +5,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Threading;
+using System.Xml;
 using Galvavio.Ultrascale;
 using Xunit;
 
@@ -13,8 +15,8 @@ namespace Galvavio.Tests
     // Rules of the library that the rendering jobs rest on.
     public class EngineRulesTests
     {
-        // Feeds the given server messages (ints, byte arrays, strings as UTF-16) to a Receiver
-        // and returns what it wrote; error is its ReceiveError.
+        // Feeds the given server messages (ints, byte arrays, strings as UTF-16; null sends what
+        // came before and pauses) to a Receiver and returns what it wrote; error is its ReceiveError.
         static string Receive(out Exception error, params object[] messages)
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
@@ -24,12 +26,29 @@ namespace Galvavio.Tests
                 client.Connect((IPEndPoint)l.LocalEndpoint);
                 using (Socket server = l.AcceptSocket())
                 {
-                    List<byte> bytes = new List<byte>();
-                    foreach (object m in messages)
+                    new Thread(() =>
                     {
-                        bytes.AddRange(m is int ? BitConverter.GetBytes((int)m) : m is string ? Encoding.Unicode.GetBytes((string)m) : (byte[])m);
-                    }
-                    server.Send(bytes.ToArray());
+                        List<byte> bytes = new List<byte>();
+                        try
+                        {
+                            foreach (object m in messages)
+                            {
+                                if (m == null)
+                                {
+                                    server.Send(bytes.ToArray());
+                                    bytes.Clear();
+                                    Thread.Sleep(200);
+                                    continue;
+                                }
+                                bytes.AddRange(m is int ? BitConverter.GetBytes((int)m) : m is string ? Encoding.Unicode.GetBytes((string)m) : (byte[])m);
+                            }
+                            server.Send(bytes.ToArray());
+                        }
+                        catch (Exception)
+                        {
+                            // The receiver has closed the connection.
+                        }
+                    }).Start();
                     MemoryStream output = new MemoryStream();
                     Receiver r = new Receiver(client, output);
                     r.ReceiveData();
@@ -71,6 +90,17 @@ namespace Galvavio.Tests
         }
 
         [Fact]
+        public void ReceiverWaitsForMessagesThatArriveInParts()
+        {
+            Exception error;
+            byte[] id = BitConverter.GetBytes((int)SocketMessageId.SMID_Data);
+            string o = Receive(out error, new byte[] { id[0], id[1] }, null, new byte[] { id[2], id[3] }, 2, null, Encoding.ASCII.GetBytes("ok"),
+                (int)SocketMessageId.SMID_DataEnd);
+            Assert.Null(error);
+            Assert.Equal("ok", o);
+        }
+
+        [Fact]
         public void ReceiverSkipsNopAndReportsServerErrors()
         {
             Exception error;
@@ -81,6 +111,82 @@ namespace Galvavio.Tests
 
             Receive(out error, (int)SocketMessageId.SMID_ErrorOccured, 5, "boom!");
             Assert.Equal("Server exception occurred: boom!", error.Message);
+
+            // Longer than the receive buffer.
+            string longText = new string('x', 600);
+            o = Receive(out error, Join(new object[] { (int)SocketMessageId.SMID_NOP, 600, longText }, Data("y"),
+                new object[] { (int)SocketMessageId.SMID_DataEnd }));
+            Assert.Null(error);
+            Assert.Equal("y", o);
+            Receive(out error, (int)SocketMessageId.SMID_ErrorOccured, 600, longText);
+            Assert.Equal("Server exception occurred: " + longText, error.Message);
+        }
+
+        [Fact]
+        public void RetryResendsTheTemplate()
+        {
+            // A server that resets both connections once the client has sent its request.
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            List<byte[]> requests = new List<byte[]>();
+            Thread server = new Thread(() =>
+            {
+                try
+                {
+                    for (int i = 0; i < 2; i++)
+                    {
+                        using (Socket s = l.AcceptSocket())
+                        {
+                            Thread.Sleep(300);
+                            byte[] request = new byte[s.Available];
+                            s.Receive(request);
+                            requests.Add(request);
+                            s.LingerState = new LingerOption(true, 0);
+                        }
+                    }
+                }
+                catch (SocketException)
+                {
+                    // No retry came before the listener stopped.
+                }
+            });
+            server.Start();
+
+            RenderingParameters p = new RenderingParameters();
+            p.ServerPort = ((IPEndPoint)l.LocalEndpoint).Port;
+            p.RetryFailedRequests = true;
+            p.TemplateStream = new MemoryStream(Encoding.UTF8.GetBytes(Files.Template));
+            Assert.ThrowsAny<SocketException>(() => new Engine().Render(new MemoryStream(Encoding.UTF8.GetBytes(Files.Data)), new MemoryStream(), p));
+            server.Join(10000);
+            l.Stop();
+            Assert.Equal(2, requests.Count);
+            Assert.Equal(requests[0], requests[1]);
+        }
+
+        [Fact]
+        public void FixedWidthStringsCountBytes()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            using (Socket client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+            {
+                client.Connect((IPEndPoint)l.LocalEndpoint);
+                MethodInfo send = typeof(Engine).GetMethod("sendString", BindingFlags.NonPublic | BindingFlags.Instance);
+                // 20 characters, 40 bytes in UTF-8.
+                Exception e = Assert.Throws<TargetInvocationException>(() => send.Invoke(new Engine(), new object[] { client, new string('\u00e9', 20), 32 }));
+                Assert.Equal("Internal error.", e.InnerException.Message);
+            }
+            l.Stop();
+        }
+
+        [Fact]
+        public void TranslationsAreEscaped()
+        {
+            MethodInfo read = typeof(Transform).GetMethod("getLanguageXml", BindingFlags.NonPublic | BindingFlags.Static);
+            string xml = (string)read.Invoke(null, new object[] { new MemoryStream(Encoding.UTF8.GetBytes("# note\ntitle - Title =Tom & \"Jerry\" <3\n")) });
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<l>" + xml + "</l>");
+            Assert.Equal("Tom & \"Jerry\" <3", doc.DocumentElement.FirstChild.Attributes["value"].Value);
         }
 
         [Theory]

@@ -62,6 +62,16 @@ namespace Galvavio.Tests
         [Theory]
         [InlineData(R5)]
         [InlineData(R6)]
+        public void OutputsAreClosedWhenMainReturns(string exe)
+        {
+            Programs.Run(exe, "URender.NET.Program", dir, "a.fo;b.fo", "ignored.afp", Options(""));
+            Assert.StartsWith("PDF XSLFO a.fo 2\n", Read("a.pdf"));
+            Assert.StartsWith("PDF XSLFO b.fo 2\nBee first", Read("b.pdf"));
+        }
+
+        [Theory]
+        [InlineData(R5)]
+        [InlineData(R6)]
         public void MergeIntoOneFile(string exe)
         {
             string o = Render(exe, "a.fo;b.fo", "m.ps", ";merge=true");
@@ -116,11 +126,15 @@ namespace Galvavio.Tests
         [Fact]
         public void LogLevelAllWritesTheLog()
         {
-            // Under Mono with MONO_IOMAP=all the log goes to /usr/share/Galvavio/Log, which must exist.
+            // Under Mono with MONO_IOMAP=all the log goes to /usr/share/Galvavio/Log, which the
+            // program creates when it is missing.
             string logDir = "/usr/share/Galvavio/Log";
-            Directory.CreateDirectory(logDir);
+            if (Directory.Exists(logDir))
+            {
+                Directory.Delete(logDir, true);
+            }
             string log = Path.Combine(logDir, "URender.NET" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
-            long before = File.Exists(log) ? new FileInfo(log).Length : 0;
+            long before = 0;
 
             Render(R5, "a.fo", "l.pdf", ";loglevel=all");
 
@@ -165,7 +179,18 @@ namespace Galvavio.Tests
             p = new RenderingParameters();
             p.ServerPort = server.Port;
             p.InputFormat = Engine.InputFormat.XSLFO;
-            Assert.Equal(2, new Engine().GetPageCount(new MemoryStream(Encoding.UTF8.GetBytes(Files.FO)), p));
+            Engine engine = new Engine();
+            Assert.Equal(2, engine.GetPageCount(new MemoryStream(Encoding.UTF8.GetBytes(Files.FO)), p));
+            string onePage = Files.FO.Substring(0, Files.FO.LastIndexOf("<fo:page-sequence>")) + "</fo:root>";
+            Assert.Equal(1, engine.GetPageCount(new MemoryStream(Encoding.UTF8.GetBytes(onePage)), p));
+
+            // A failed page count request leaves the engine rendering.
+            p.ServerPort = 1;
+            Assert.ThrowsAny<Exception>(() => engine.GetPageCount(new MemoryStream(Encoding.UTF8.GetBytes(onePage)), p));
+            p.ServerPort = server.Port;
+            output = new MemoryStream();
+            engine.Render(new MemoryStream(Encoding.UTF8.GetBytes(Files.FO)), output, p);
+            Assert.StartsWith("PDF XSLFO  2", Encoding.UTF8.GetString(output.ToArray()));
         }
     }
 }

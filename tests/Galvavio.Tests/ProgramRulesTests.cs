@@ -71,6 +71,9 @@ namespace Galvavio.Tests
             Assert.Equal("alice", p.UserName);
             Assert.NotNull(p.MergeContextID);
 
+            p = (RenderingParameters)Programs.Call(exe, P, "parseParameters", "-parameters:pdfencryptionstrength=64");
+            Assert.Equal(0, p.PDFEncryptionStrength);
+
             p = (RenderingParameters)Programs.Call(exe, P, "parseParameters", "");
             Assert.Equal("127.0.0.1", p.Server);
             Assert.Equal(1099, p.ServerPort);
