@@ -130,14 +130,14 @@ namespace Galvavio.Ultrascale
                 if (langStream == null) // read it from disk, using the path in the XFD
                 {
                     //1st, find the path correspoding to the language id
-                    XmlNamespaceManager hygiene = new XmlNamespaceManager(doc.NameTable);
-                    hygiene.AddNamespace("xfd", "http://www.galvavio.com/xfd/1.0");
-                    hygiene.AddNamespace("fo", "http://www.w3.org/1999/XSL/Format");
-                    hygiene.AddNamespace("xsl", "http://www.w3.org/1999/XSL/Transform");
-                    hygiene.AddNamespace("xf", "http://www.galvavio.com/xf/1.0");
+                    XmlNamespaceManager namespaceManager = new XmlNamespaceManager(doc.NameTable);
+                    namespaceManager.AddNamespace("xfd", "http://www.galvavio.com/xfd/1.0");
+                    namespaceManager.AddNamespace("fo", "http://www.w3.org/1999/XSL/Format");
+                    namespaceManager.AddNamespace("xsl", "http://www.w3.org/1999/XSL/Transform");
+                    namespaceManager.AddNamespace("xf", "http://www.galvavio.com/xf/1.0");
 
                     //under lang tag we need to extract language-file and add locales tags (see how to process)
-                    XmlNodeList langNodes = doc.SelectNodes("//xfd:locale[@language-id='" + langID + "']", hygiene);
+                    XmlNodeList langNodes = doc.SelectNodes("//xfd:locale[@language-id='" + langID + "']", namespaceManager);
                     string path = "";
                     foreach (XmlNode node in langNodes)
                     {
@@ -193,13 +193,13 @@ namespace Galvavio.Ultrascale
                 return retval;
             }
 
-            XmlNamespaceManager hygiene = new XmlNamespaceManager(doc.NameTable);
-            hygiene.AddNamespace("xfd", "http://www.galvavio.com/xfd/1.0");
-            hygiene.AddNamespace("fo", "http://www.w3.org/1999/XSL/Format");
-            hygiene.AddNamespace("xsl", "http://www.w3.org/1999/XSL/Transform");
-            hygiene.AddNamespace("xf", "http://www.galvavio.com/xf/1.0");
+            XmlNamespaceManager namespaceManager = new XmlNamespaceManager(doc.NameTable);
+            namespaceManager.AddNamespace("xfd", "http://www.galvavio.com/xfd/1.0");
+            namespaceManager.AddNamespace("fo", "http://www.w3.org/1999/XSL/Format");
+            namespaceManager.AddNamespace("xsl", "http://www.w3.org/1999/XSL/Transform");
+            namespaceManager.AddNamespace("xf", "http://www.galvavio.com/xf/1.0");
 
-            XmlNodeList langNodes = doc.SelectNodes("//xfd:locale[@language-id='" + languageID + "']", hygiene);
+            XmlNodeList langNodes = doc.SelectNodes("//xfd:locale[@language-id='" + languageID + "']", namespaceManager);
             foreach (XmlNode node in langNodes)
             {
                 XmlAttributeCollection atts = node.Attributes;
