@@ -237,15 +237,15 @@ namespace Galvavio.Ultrascale
                 string line = reader.ReadLine().TrimStart();
                 if (!line.StartsWith("#"))
                 {
-                    int size = line.IndexOf('-');
-                    if (size != -1)
+                    int pos = line.IndexOf('-');
+                    if (pos != -1)
                     {
-                        String transId = line.Substring(0, size).Trim();
+                        String transId = line.Substring(0, pos).Trim();
 
-                        size = line.IndexOf('=');
-                        if (size != -1)
+                        pos = line.IndexOf('=');
+                        if (pos != -1)
                         {
-                            String value = line.Substring(size + 1, line.Length - size - 1);
+                            String value = line.Substring(pos + 1, line.Length - pos - 1);
                             retval += "<locale trans-id=\"" + SecurityElement.Escape(transId) + "\" value=\"" + SecurityElement.Escape(value) + "\"/>";
                         }
                     }
