@@ -46,7 +46,6 @@ namespace Galvavio.Ultrascale
         public void Read(Byte[] pv, Int32 cb, IntPtr pcbRead)
         {
             int read = this.netStream.Read(pv, 0, cb);
-            cb += read;
             if (pcbRead != IntPtr.Zero)
             {
                 Marshal.WriteInt32(pcbRead, read);
