@@ -115,8 +115,7 @@ namespace Galvavio.Ultrascale
                 }
 
                 int pid = Process.GetCurrentProcess().Id;
-                int tid = 0;
-                tid = Thread.CurrentThread.ManagedThreadId;
+                int tid = Thread.CurrentThread.ManagedThreadId;
                 DateTime dt = DateTime.Now;
                 message = String.Format("{0,4}/{1,4}-{2,2:00}:{3,2:00}:{4,2:00} - {5}\r\n", pid, tid, dt.Hour, dt.Minute, dt.Second, message);
 

@@ -68,13 +68,11 @@ namespace Galvavio.Ultrascale
             try
             {
                 byte[] buff = new byte[1024];
-                int val;
 
                 while (true)
                 {
                     // Receive the next message.
-                    val = this.receive(buff, Marshal.SizeOf(typeof(Int32)));
-                    if (val != Marshal.SizeOf(typeof(Int32)))
+                    if (this.receive(buff, Marshal.SizeOf(typeof(Int32))) != Marshal.SizeOf(typeof(Int32)))
                     {
                         throw new Exception();
                     }
@@ -139,8 +137,7 @@ namespace Galvavio.Ultrascale
                         {
                             throw new Exception();
                         }
-                        int originInt = BitConverter.ToInt32(buff, 0);
-                        int origin = originInt;
+                        int origin = BitConverter.ToInt32(buff, 0);
 
                         // Call the 'Seek' method on the stream.
                         switch (origin)
