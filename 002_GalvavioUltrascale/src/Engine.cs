@@ -368,7 +368,7 @@ namespace Galvavio.Ultrascale
             }
             catch (SocketException ex)
             {
-                if (ex.ErrorCode == 10054)
+                if (ex.ErrorCode == (int)SocketError.ConnectionReset)
                 {
                     Thread.Sleep(100);
                     // The first attempt has read the template and language streams too.

@@ -142,13 +142,13 @@ namespace Galvavio.Ultrascale
                         // Call the 'Seek' method on the stream.
                         switch (origin)
                         {
-                            case 0:
+                            case (int)SeekOrigin.Begin:
                                 this.outputStm.Seek(offset, SeekOrigin.Begin);
                                 break;
-                            case 1:
+                            case (int)SeekOrigin.Current:
                                 this.outputStm.Seek(offset, SeekOrigin.Current);
                                 break;
-                            case 2:
+                            case (int)SeekOrigin.End:
                                 this.outputStm.Seek(offset, SeekOrigin.End);
                                 break;
                             default:
