@@ -112,18 +112,17 @@ namespace Galvavio.Ultrascale
 							throw new Exception();
 						}
 						Int32 numBytes = BitConverter.ToInt32(b, 0);
-						int received = numBytes;
-						while (received > 0)
+						while (numBytes > 0)
 						{
 							int bufSize = b.Length;
-							if (bufSize > received)
-								bufSize = received;
+							if (bufSize > numBytes)
+								bufSize = numBytes;
 							int n = s.Receive(b, bufSize, SocketFlags.None);
 							if (n == 0)
 							{
 								throw new Exception();
 							}
-							received -= n;
+							numBytes -= n;
 							outputStm.Write(b, 0, n);
 						}
 					}
