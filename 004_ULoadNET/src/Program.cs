@@ -91,9 +91,9 @@ namespace ULoad.NET
 					engine.Render(inputStream, outputStream, rp);
 					DateTime t2 = DateTime.Now;
 					
-					TimeSpan t1sec = t2 - t1;
+					TimeSpan elapsed = t2 - t1;
 					Console.Out.WriteLine("Thread {0:D03} - Finished, took {1:F03} sec",
-						ordinal, t1sec.TotalSeconds);
+						ordinal, elapsed.TotalSeconds);
 				}
 				catch (Exception e)
 				{
@@ -256,8 +256,8 @@ namespace ULoad.NET
 			new Program().processFile(loadFile, remoteServer, serverPort, noThreads);
 			DateTime t2 = DateTime.Now;
 
-			TimeSpan t1sec = t2 - t1;
-			Console.WriteLine("Took {0:0.000} seconds", t1sec.TotalSeconds);
+			TimeSpan elapsed = t2 - t1;
+			Console.WriteLine("Took {0:0.000} seconds", elapsed.TotalSeconds);
 		}
 
 		void processFile(string loadFile, string remoteServer,
