@@ -37,9 +37,9 @@ namespace URender.NET
 					optionsString = args[2];
 				}
 
-				Galvavio.Ultrascale.RenderingParameters p = parseParameters( optionsString );
+				Galvavio.Ultrascale.RenderingParameters renderingParams = parseParameters( optionsString );
 
-				Console.Out.WriteLine( "Using server {0}:{1}.", p.Server, p.ServerPort );
+				Console.Out.WriteLine( "Using server {0}:{1}.", renderingParams.Server, renderingParams.ServerPort );
 
 				Stream mergeOutFileStream = null;
 			
@@ -50,51 +50,51 @@ namespace URender.NET
 				{
 					string inFile = Path.GetFullPath( listInFile[n] );
 
-					string outFile = getOutputFileName( inFile, args, p );
+					string outFile = getOutputFileName( inFile, args, renderingParams );
 			
 					string inFileDir = Path.GetDirectoryName( inFile );
 
-					p.InputBytesID = Path.GetFileName( inFile );
-					p.OutputBytesID = Path.GetFileName( outFile );
+					renderingParams.InputBytesID = Path.GetFileName( inFile );
+					renderingParams.OutputBytesID = Path.GetFileName( outFile );
 					// Relative references inside the input resolve against the input file's own
 					// folder.
-					p.BaseUrl = inFileDir;
+					renderingParams.BaseUrl = inFileDir;
 
 					// The input is sent as data whenever a template is present, either a client
 					// stream or a server template ID, or whenever the file ends in ".xml". This
 					// check comes before the extension checks, so a ".fo" file given with a
 					// template is still sent as XML data.
-					bool passInAsTemplate = (p.TemplateStream != null || p.ServerTemplateID.Length > 0 || inFile.EndsWith( ".xml" ));
+					bool passInAsTemplate = (renderingParams.TemplateStream != null || renderingParams.ServerTemplateID.Length > 0 || inFile.EndsWith( ".xml" ));
 
 					if( passInAsTemplate )
 					{
 						// EndsWith here is case-sensitive, so names such as "A.PDF" fall through
 						// to the unrecognized-extension error.
-						p.InputFormat = Engine.InputFormat.XML;
+						renderingParams.InputFormat = Engine.InputFormat.XML;
 					}
 					else if( inFile.EndsWith( ".fo" ) )
 					{
-						p.InputFormat = Engine.InputFormat.XSLFO;
+						renderingParams.InputFormat = Engine.InputFormat.XSLFO;
 					}
 					else if( inFile.EndsWith( ".svg" ) )
 					{
-						p.InputFormat = Engine.InputFormat.SVG;
+						renderingParams.InputFormat = Engine.InputFormat.SVG;
 					}
 					else if( inFile.EndsWith( ".docx" ) )
 					{
-						p.InputFormat = Engine.InputFormat.DocX;
+						renderingParams.InputFormat = Engine.InputFormat.DocX;
 					}
 					else if( inFile.EndsWith( ".pdf" ) )
 					{
-						p.InputFormat = Engine.InputFormat.PDF;
+						renderingParams.InputFormat = Engine.InputFormat.PDF;
 					}
 					else if( inFile.EndsWith( ".html" ) || inFile.EndsWith( ".htm" ) )
 					{
-						p.InputFormat = Engine.InputFormat.HTML;
+						renderingParams.InputFormat = Engine.InputFormat.HTML;
 					}
 					else if( inFile.EndsWith( ".eps" ) || inFile.EndsWith( ".ps" ) )
 					{
-						p.InputFormat = Engine.InputFormat.EPS;
+						renderingParams.InputFormat = Engine.InputFormat.EPS;
 					}
 					else
 					{
@@ -106,55 +106,55 @@ namespace URender.NET
 					// already been chosen.
 					if( outFile.EndsWith( ".pdf" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.PDF;
+						renderingParams.OutputFormat = Engine.OutputFormat.PDF;
 					}
 					else if( outFile.EndsWith( ".afp" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.AFP;
+						renderingParams.OutputFormat = Engine.OutputFormat.AFP;
 					}
 					else if( outFile.EndsWith( ".ps" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.POSTSCRIPT;
+						renderingParams.OutputFormat = Engine.OutputFormat.POSTSCRIPT;
 					}
 					else if( outFile.EndsWith( ".xml" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.WordML;
+						renderingParams.OutputFormat = Engine.OutputFormat.WordML;
 					}
 					else if( outFile.EndsWith( ".xap" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.Silverlight;
+						renderingParams.OutputFormat = Engine.OutputFormat.Silverlight;
 					}
 					else if( outFile.EndsWith( ".xps" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.XPS;
+						renderingParams.OutputFormat = Engine.OutputFormat.XPS;
 					}
 					else if( outFile.EndsWith( ".tiff" ) || outFile.EndsWith( ".tif" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.TIFF;
+						renderingParams.OutputFormat = Engine.OutputFormat.TIFF;
 					}
 					else if( outFile.EndsWith( ".html" ) || outFile.EndsWith( ".htm" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.HTML;
+						renderingParams.OutputFormat = Engine.OutputFormat.HTML;
 					}
 					else if( outFile.EndsWith( ".fo" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.XSLFO;
+						renderingParams.OutputFormat = Engine.OutputFormat.XSLFO;
 					}
 					else if( outFile.EndsWith( ".gif" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.GIF;
+						renderingParams.OutputFormat = Engine.OutputFormat.GIF;
 					}
 					else if( outFile.EndsWith( ".jpg" ) || outFile.EndsWith( ".jpeg" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.JPEG;
+						renderingParams.OutputFormat = Engine.OutputFormat.JPEG;
 					}
 					else if( outFile.EndsWith( ".png" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.PNG;
+						renderingParams.OutputFormat = Engine.OutputFormat.PNG;
 					}
 					else if( outFile.EndsWith( ".svg" ) )
 					{
-						p.OutputFormat = Engine.OutputFormat.SVG;
+						renderingParams.OutputFormat = Engine.OutputFormat.SVG;
 					}
 					else
 					{
@@ -164,12 +164,12 @@ namespace URender.NET
 					// Only the final input in the list is flagged as the last document of the
 					// merge context. This flag is what lets the engine know the merged output is
 					// complete.
-					if( p.MergeContextID != null && n == listInFile.Length - 1 )
+					if( renderingParams.MergeContextID != null && n == listInFile.Length - 1 )
 					{
-						p.IsLastDocumentInMergeContext = true;
+						renderingParams.IsLastDocumentInMergeContext = true;
 					}
 
-					if( p.MergeContextID != null )
+					if( renderingParams.MergeContextID != null )
 					{
 						Console.Out.WriteLine( "Adding '{0}' into '{1}'", inFile, outFile );
 					}
@@ -186,12 +186,12 @@ namespace URender.NET
 
 					// When a printer name is set, no output file is created. In that case
 					// mergeOutFileStream stays null and is passed to Render as null.
-					if( p.PrinterName.Length == 0 )
+					if( renderingParams.PrinterName.Length == 0 )
 					{
 						// When merging, the output stream is created only on the first pass and
 						// then shared by every later Render call, so all inputs go into one file.
 						// Without merge, each input opens and truncates its own output file.
-						if( p.MergeContextID == null || mergeOutFileStream == null )
+						if( renderingParams.MergeContextID == null || mergeOutFileStream == null )
 						{
 							if( mergeOutFileStream != null )
 							{
@@ -203,7 +203,7 @@ namespace URender.NET
 
 					Engine urender = new Engine();
 
-					urender.Render( inFileStream, mergeOutFileStream, p );
+					urender.Render( inFileStream, mergeOutFileStream, renderingParams );
 					inFileStream.Close();
 				
 					DateTime bottom = DateTime.Now;
@@ -217,13 +217,13 @@ namespace URender.NET
 				{
 					mergeOutFileStream.Close();
 				}
-				if( p.TemplateStream != null )
+				if( renderingParams.TemplateStream != null )
 				{
-					p.TemplateStream.Close();
+					renderingParams.TemplateStream.Close();
 				}
-				if( p.LanguageStream != null )
+				if( renderingParams.LanguageStream != null )
 				{
-					p.LanguageStream.Close();
+					renderingParams.LanguageStream.Close();
 				}
 			}
 			catch( System.Exception ex )
@@ -961,9 +961,9 @@ namespace URender.NET
 		/// and any explicit outFile argument is ignored. For example, "a.xml;b.fo" becomes a.pdf
 		/// and b.pdf.
 		/// </summary>
-		static string getOutputFileName( string inFile, string[] args, Galvavio.Ultrascale.RenderingParameters p )
+		static string getOutputFileName( string inFile, string[] args, Galvavio.Ultrascale.RenderingParameters renderingParams )
 		{
-			bool doMerge = (p.MergeContextID != null);
+			bool doMerge = (renderingParams.MergeContextID != null);
 
 			// The list is split again here, the same way as in Main, so inFileArr[0] is the first
 			// input of the list and not the current one.
