@@ -882,75 +882,75 @@ namespace URender.NET
 			//
 			// Build output settings
 			//
-			Galvavio.Ultrascale.RenderingParameters op = new Galvavio.Ultrascale.RenderingParameters();
+			Galvavio.Ultrascale.RenderingParameters renderingParams = new Galvavio.Ultrascale.RenderingParameters();
 
-			op.Server = server;
+			renderingParams.Server = server;
 
-			op.ServerPort = serverPort;
+			renderingParams.ServerPort = serverPort;
 
-			op.XResolution = xRes;
+			renderingParams.XResolution = xRes;
 
-			op.YResolution = yRes;
+			renderingParams.YResolution = yRes;
 
-			op.AFPOutputFlags = AFPFlags;
+			renderingParams.AFPOutputFlags = AFPFlags;
 
-			op.PDFOutputFlags = PDFFlags;
+			renderingParams.PDFOutputFlags = PDFFlags;
 
-			op.UseResolverThread = useResolverThread;
+			renderingParams.UseResolverThread = useResolverThread;
 
-			op.PreloadDocument = preloadDocument;
+			renderingParams.PreloadDocument = preloadDocument;
 
-			op.ImageErrorsHandlingMode = imageErrorsHandlingMode;
+			renderingParams.ImageErrorsHandlingMode = imageErrorsHandlingMode;
 
-			op.CompressionAlgorithm = compressionAlgorithm;
+			renderingParams.CompressionAlgorithm = compressionAlgorithm;
 
-			op.ZoomFactor = zoomFactor;
+			renderingParams.ZoomFactor = zoomFactor;
 
-			op.ServerTemplateID = templateId;
+			renderingParams.ServerTemplateID = templateId;
 
-			op.TemplateStream = templateStream;
+			renderingParams.TemplateStream = templateStream;
 
-			op.UserName = user;
+			renderingParams.UserName = user;
 
-			op.Password = password;
+			renderingParams.Password = password;
 
-			op.PDFUserPassword = pdfUserPassword;
+			renderingParams.PDFUserPassword = pdfUserPassword;
 
-			op.PDFOwnerPassword = pdfOwnerPassword;
+			renderingParams.PDFOwnerPassword = pdfOwnerPassword;
 
-			op.PDFEncryptionStrength = encryptionStrength;
+			renderingParams.PDFEncryptionStrength = encryptionStrength;
 
-			op.PrinterName = printerName;
+			renderingParams.PrinterName = printerName;
 
-			op.PDFOutputPermissionFlags = PDFPermissionFlags;
+			renderingParams.PDFOutputPermissionFlags = PDFPermissionFlags;
 
-			op.XSLTEngine = xsltEngine;
+			renderingParams.XSLTEngine = xsltEngine;
 
-			op.LanguageID = languageId;
+			renderingParams.LanguageID = languageId;
 
-			op.LanguageStream = languageTextSettingsStream;
+			renderingParams.LanguageStream = languageTextSettingsStream;
 
-			op.PDFImageCompression = pdfImageCompression;
+			renderingParams.PDFImageCompression = pdfImageCompression;
 
-			op.HtmlInputSettings = htmlInputSettings;
+			renderingParams.HtmlInputSettings = htmlInputSettings;
 
-			op.HtmlOutputSettings = htmlOutputSettings;
+			renderingParams.HtmlOutputSettings = htmlOutputSettings;
 
-			op.RetryFailedRequests = retryFailedRequests;
+			renderingParams.RetryFailedRequests = retryFailedRequests;
 
-			op.RequestTimeout = requestTimeout;
+			renderingParams.RequestTimeout = requestTimeout;
 
-			op.PageIdx = pageIdx;
+			renderingParams.PageIdx = pageIdx;
 			
 			// Merge?
 			if( doMerge )
 			{
 				// A merge context ID is created only when merge=true. Main and getOutputFileName
 				// both treat a non-null MergeContextID as meaning "merge".
-				op.MergeContextID = Galvavio.Ultrascale.Engine.GetNewMergeContextID();
+				renderingParams.MergeContextID = Galvavio.Ultrascale.Engine.GetNewMergeContextID();
 			}
 
-			return op;
+			return renderingParams;
 			
 		}
 
