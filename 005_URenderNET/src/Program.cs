@@ -64,9 +64,7 @@ namespace URender.NET
 					// stream or a server template ID, or whenever the file ends in ".xml". This
 					// check comes before the extension checks, so a ".fo" file given with a
 					// template is still sent as XML data.
-					bool passInAsTemplate = (renderingParams.TemplateStream != null || renderingParams.ServerTemplateID.Length > 0 || inFile.EndsWith( ".xml" ));
-
-					if( passInAsTemplate )
+					if( renderingParams.TemplateStream != null || renderingParams.ServerTemplateID.Length > 0 || inFile.EndsWith( ".xml" ) )
 					{
 						// EndsWith here is case-sensitive, so names such as "A.PDF" fall through
 						// to the unrecognized-extension error.
