@@ -6,9 +6,6 @@ using Galvavio.Ultrascale;
 
 namespace URender.NET
 {
-    using RESOLVERTYPE = System.String;
-    using RemoteIP = System.String;
-
     class Program
     {
         static void Main(string[] args)
@@ -296,7 +293,7 @@ namespace URender.NET
             int x = 0, y = 0;
 
             // Default server when remoteserver is not given.
-            RemoteIP remoteIP = "127.0.0.1";
+            String remoteIP = "127.0.0.1";
 
             // Default TCP port when serverport is not given.
             int serverPort = 1099;
