@@ -290,7 +290,7 @@ namespace URender.NET
         private static RenderingParameters parseParameters(String paramsList)
         {
             //default resolution        
-            int x = 0, y = 0;
+            int xRes = 0, yRes = 0;
 
             // Default server when remoteserver is not given.
             String remoteIP = "127.0.0.1";
@@ -422,8 +422,8 @@ namespace URender.NET
                             case "resolution":
                                 // One value sets both axes. For example, resolution=300 gives
                                 // X=300 and Y=300. Without this option both stay 0.
-                                x = y = int.Parse(nameValue[1]);
-                                Console.Out.WriteLine("X/Y resolution set to {0}.", x);
+                                xRes = yRes = int.Parse(nameValue[1]);
+                                Console.Out.WriteLine("X/Y resolution set to {0}.", xRes);
                                 break;
 
                             case "afpconverttograyscale":
@@ -780,8 +780,8 @@ namespace URender.NET
             renderingParams.Server = remoteIP;
             renderingParams.ServerPort = serverPort;
             renderingParams.AFPOutputFlags = afpFlags;
-            renderingParams.XResolution = x;
-            renderingParams.YResolution = y;
+            renderingParams.XResolution = xRes;
+            renderingParams.YResolution = yRes;
             renderingParams.PDFOutputFlags = pdfFlags;
             renderingParams.UseResolverThread = useResolverThread;
             renderingParams.ImageErrorsHandlingMode = imageErrorsHandlingMode;
