@@ -813,10 +813,10 @@ namespace URender.NET
             return renderingParams;
         }
 
-        private static String getOutputFileName(String inFile, String[] args, RenderingParameters p)
+        private static String getOutputFileName(String inFile, String[] args, RenderingParameters renderingParams)
         {
             // This mirrors Main, since MergeContextID is set only when merge=true.
-            bool mergeContextMode = (p.MergeContextID != null);
+            bool mergeContextMode = (renderingParams.MergeContextID != null);
 
             String outFile;
             String inFileList = args[0];
