@@ -328,7 +328,7 @@ namespace Galvavio.Silverlight
         {
             pluginsBridge.CustomizeObjectData(this);
             UIElement visualElementData = (UIElement)pluginsBridge.GetVisualElement(this);
-            pluginsBridge.AddEventsToVisualElement((UIElement)visualElementData);
+            pluginsBridge.AddEventsToVisualElement(visualElementData);
             List<UIElement> visualElemenList = new List<UIElement>();
             foreach (ObjectData child in m_children)
             {

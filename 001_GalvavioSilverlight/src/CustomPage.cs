@@ -183,7 +183,7 @@ namespace Galvavio.Silverlight
                     if (phraze.Tag != null)
                     {
 
-                        if (((int)((SelectionInfo)phraze.Tag).SelectionIndex) > minIndex)
+                        if (((SelectionInfo)phraze.Tag).SelectionIndex > minIndex)
                         {
                             minIndex = ((SelectionInfo)phraze.Tag).SelectionIndex;
                             first = phraze;
@@ -390,16 +390,16 @@ namespace Galvavio.Silverlight
         public double GetCharWidthInTextBlock(char c, TextBlock textBlock)
         {
             TextBlock tempTB = new TextBlock();
-            tempTB.FontSize = ((TextBlock)textBlock).FontSize;
-            tempTB.FontFamily = ((TextBlock)textBlock).FontFamily;
-            tempTB.FontWeight = ((TextBlock)textBlock).FontWeight;
-            tempTB.FontStyle = ((TextBlock)textBlock).FontStyle;
-            tempTB.FontSource = ((TextBlock)textBlock).FontSource;
+            tempTB.FontSize = textBlock.FontSize;
+            tempTB.FontFamily = textBlock.FontFamily;
+            tempTB.FontWeight = textBlock.FontWeight;
+            tempTB.FontStyle = textBlock.FontStyle;
+            tempTB.FontSource = textBlock.FontSource;
             tempTB.Text = c.ToString();
             // Arranging at a zero rect is meant to measure the single character without adding it
             // to the tree.
             tempTB.Arrange(new Rect(0, 0, 0, 0));
-            Rect r = this.GetRectInPage((TextBlock)textBlock);
+            Rect r = this.GetRectInPage(textBlock);
             double width = tempTB.ActualWidth;
             // The measured width is scaled by the ratio of the run's on-page height to its natural
             // height. For example, if the run is 20 high and the character is 10 high, the width

@@ -574,21 +574,21 @@ namespace Galvavio.Silverlight
                         foreach (var pie in chartSlicersDataPointList)
                         {
                             var pieData = (PieChartSliceData)pie;
-                            foreach (var colorCDP in ((LegendChartItemData)cdp).ColorInfoList)
+                            foreach (var colorCDP in cdp.ColorInfoList)
                             {
                                 foreach (var colorSlice in pieData.ColorInfoList)
                                 {
                                     if (colorCDP.gradientFillId == colorSlice.gradientFillId && !string.IsNullOrEmpty(colorCDP.gradientFillId))
                                     {
                                         cdp.Slice = pieData;
-                                        pieData.Legend = (LegendChartItemData)cdp;
+                                        pieData.Legend = cdp;
                                     }
                                     else
                                     {
                                         if (colorCDP.solidFillColor == colorSlice.solidFillColor && !string.IsNullOrEmpty(colorCDP.solidFillColor))
                                         {
                                             cdp.Slice = pieData;
-                                            pieData.Legend = (LegendChartItemData)cdp;
+                                            pieData.Legend = cdp;
                                         }
                                     }
                                 }
