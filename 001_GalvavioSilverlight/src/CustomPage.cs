@@ -302,8 +302,7 @@ namespace Galvavio.Silverlight
             Point leftCorner, rightCorner;
             leftCorner = m.Matrix.Transform(new Point(0, 0));
             rightCorner = m.Matrix.Transform(new Point(element.ActualWidth, element.ActualHeight));
-            Rect hitTestRect = new Rect(leftCorner, rightCorner);
-            return hitTestRect;
+            return new Rect(leftCorner, rightCorner);
         }
 
         private void AddSelectionRectangle(FrameworkElement textBlock, bool isFirst, bool isLast, bool reversed)
@@ -516,9 +515,6 @@ namespace Galvavio.Silverlight
                 return;
             }
 
-            ScaleTransform trans = new ScaleTransform();
-            trans.ScaleX = zoom;
-            trans.ScaleY = zoom;
             foreach (UIElement child in m_visualElement.Children)
             {
                 MatrixTransform originalZoom = new MatrixTransform();

@@ -40,11 +40,10 @@ namespace Galvavio.Silverlight
             double N1x = (N2x * (r1 + r2)) / normN2 + N2x; //projections of the two semi axes
             double N1y = (N2y * (r1 + r2)) / normN2 + N2y;
 
-            CornerOrigin corner = fromCorner;
             // Points are worked out from the top-left corner and mirrored across the width and/or
             // height for the other corners. For example, TopRight with width 10 moves N2x from
             // 1.92 to 8.08.
-            switch (corner)
+            switch (fromCorner)
             {
                 case CornerOrigin.TopRight:
                     {
@@ -108,8 +107,7 @@ namespace Galvavio.Silverlight
             double N1x = N2x - (N2x * (r1 + r2)) / normN2; //projections of the two semi axes
             double N1y = N2y - (N2y * (r1 + r2)) / normN2;
 
-            CornerOrigin corner = fromCorner;
-            switch (corner)
+            switch (fromCorner)
             {
                 case CornerOrigin.TopRight:
                     {

@@ -55,8 +55,6 @@ namespace Galvavio.Silverlight {
             thumbMode = new ThumbMode(pageBuilder, thumbnailFrame);
             bookmarkMode = new BookmarkMode(pageBuilder, bookmarkFrame);
 
-            Util util = new Util();
-
             StackFrame.Background.Opacity = 0;
             thumbnailFrame.Background.Opacity = 0;
 
@@ -94,8 +92,6 @@ namespace Galvavio.Silverlight {
         /// argument 10 is the same spacing used elsewhere.
         /// </summary>
         private void ScrollViewer_MouseMove(object sender, MouseEventArgs e) {
-            double percent = scrollViewer.ExtentHeight / scrollViewer.ScrollableHeight;
-
             if(allPagesMode.IsOpen) {
                 int pageNo = Util.GetPageFromScrollPosition(pageBuilder.GetPageSizesList(), scrollViewer.VerticalOffset, allPagesMode.CurrentZoom, 10);
                 if(allPagesMode.CurrentPageIdx != pageNo) {
@@ -406,8 +402,7 @@ namespace Galvavio.Silverlight {
             newM.OffsetY = e * h + f * j + l;
 
 
-            MatrixTransform result = new MatrixTransform() { Matrix = newM };
-            return result;
+            return new MatrixTransform() { Matrix = newM };
         }
 
         private void LayoutRoot_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
@@ -437,8 +432,6 @@ namespace Galvavio.Silverlight {
         /// the same spacing of 10.
         /// </summary>
         private void thumbnailScrollViewer_MouseMove(object sender, MouseEventArgs e) {
-            double percent = thumbnailScrollViewer.ExtentHeight / thumbnailScrollViewer.ScrollableHeight;
-
             if(thumbMode.IsOpen) {
                 int pageNo = Util.GetPageFromScrollPosition(pageBuilder.GetPageSizesList(), thumbnailScrollViewer.VerticalOffset, thumbMode.CurrentZoom, 10);
                 if(thumbMode.CurrentPageIdx != pageNo) {

@@ -38,8 +38,7 @@ namespace Galvavio.Silverlight
                         // parameterless constructor.
                         if (iterfaceType == typeof(IAddin) && !exportedType.IsAbstract)
                         {
-                            object exportedTypeObj = Activator.CreateInstance(exportedType);
-                            IAddin addinObj = (IAddin)exportedTypeObj;
+                            IAddin addinObj = (IAddin)Activator.CreateInstance(exportedType);
                             m_iAddinList.Add(addinObj);
                         }
                     }

@@ -21,7 +21,6 @@ namespace Galvavio.Silverlight {
 
             // A null object yields no element rather than an exception.
             if (objectData == null) return null;
-            ((Object)objectData.getObjectType).ToString();
             // Dispatch is on the runtime type's simple name, so renaming a data class sends it to
             // the default branch, and it silently produces no element.
             switch (objectData.getObjectType.Name) {
@@ -75,7 +74,6 @@ namespace Galvavio.Silverlight {
             TextBlock ui = new TextBlock();
             // CustomPage gives the SelectionIndex when it registers the page's text blocks.
             ui.Tag = new SelectionInfo() { GeneratingObject = text };
-            ObjectData parent = text.Parent;
             ui.VerticalAlignment = VerticalAlignment.Top;
             ui.HorizontalAlignment = HorizontalAlignment.Left;
             ui.TextAlignment = TextAlignment.Left;
