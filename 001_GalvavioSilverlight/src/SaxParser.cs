@@ -102,15 +102,15 @@ namespace Galvavio.Silverlight
                         // attribute rather than the element.
                         bool isEmptyElement = xreader.IsEmptyElement;
                         string currentTag = xreader.LocalName;
-                        Dictionary<string, string> d = new Dictionary<string, string>();
+                        Dictionary<string, string> attributes = new Dictionary<string, string>();
                         if (xreader.HasAttributes)
                         {
                             while (xreader.MoveToNextAttribute())
                             {
-                                d[xreader.Name] = xreader.Value;
+                                attributes[xreader.Name] = xreader.Value;
                             }
                         }
-                        OnStartElement(currentTag, d);
+                        OnStartElement(currentTag, attributes);
                         // The id is bumped after OnStartElement, so the element just created got
                         // the count of elements seen before it, e.g. 0 for the first element.
                         dataId++;
@@ -187,15 +187,15 @@ namespace Galvavio.Silverlight
                     case XmlNodeType.Element:
                         bool isEmptyElement = xreader.IsEmptyElement;
                         string currentTag = xreader.LocalName;
-                        Dictionary<string, string> d = new Dictionary<string, string>();
+                        Dictionary<string, string> attributes = new Dictionary<string, string>();
                         if (xreader.HasAttributes)
                         {
                             while (xreader.MoveToNextAttribute())
                             {
-                                d[xreader.Name] = xreader.Value;
+                                attributes[xreader.Name] = xreader.Value;
                             }
                         }
-                        OnStartElement(currentTag, d);
+                        OnStartElement(currentTag, attributes);
                         dataId++;
                         if (isEmptyElement)
                         {
@@ -567,28 +567,28 @@ namespace Galvavio.Silverlight
                 // When several slices match, the last one checked wins.
                 case "chart-root":
                     ChartData chartData = (ChartData)objectStack.Pop();
-                    var legendIChartDataPointList = chartData.GetChildrenByType(typeof(LegendChartItemData));
-                    var chartSlicersDataPointList = chartData.GetChildrenByType(typeof(PieChartSliceData));
-                    foreach (LegendChartItemData cdp in legendIChartDataPointList)
+                    var legendItems = chartData.GetChildrenByType(typeof(LegendChartItemData));
+                    var pieSlices = chartData.GetChildrenByType(typeof(PieChartSliceData));
+                    foreach (LegendChartItemData legendItem in legendItems)
                     {
-                        foreach (var pie in chartSlicersDataPointList)
+                        foreach (var pie in pieSlices)
                         {
                             var pieData = (PieChartSliceData)pie;
-                            foreach (var colorCDP in cdp.ColorInfoList)
+                            foreach (var legendColor in legendItem.ColorInfoList)
                             {
-                                foreach (var colorSlice in pieData.ColorInfoList)
+                                foreach (var sliceColor in pieData.ColorInfoList)
                                 {
-                                    if (colorCDP.gradientFillId == colorSlice.gradientFillId && !string.IsNullOrEmpty(colorCDP.gradientFillId))
+                                    if (legendColor.gradientFillId == sliceColor.gradientFillId && !string.IsNullOrEmpty(legendColor.gradientFillId))
                                     {
-                                        cdp.Slice = pieData;
-                                        pieData.Legend = cdp;
+                                        legendItem.Slice = pieData;
+                                        pieData.Legend = legendItem;
                                     }
                                     else
                                     {
-                                        if (colorCDP.solidFillColor == colorSlice.solidFillColor && !string.IsNullOrEmpty(colorCDP.solidFillColor))
+                                        if (legendColor.solidFillColor == sliceColor.solidFillColor && !string.IsNullOrEmpty(legendColor.solidFillColor))
                                         {
-                                            cdp.Slice = pieData;
-                                            pieData.Legend = cdp;
+                                            legendItem.Slice = pieData;
+                                            pieData.Legend = legendItem;
                                         }
                                     }
                                 }
