@@ -258,22 +258,22 @@ namespace Galvavio.Silverlight
             {
                 return;
             }
-            SelectionInfo begin = (SelectionInfo)first.Tag;
-            SelectionInfo end1 = (SelectionInfo)last.Tag;
+            SelectionInfo firstInfo = (SelectionInfo)first.Tag;
+            SelectionInfo lastInfo = (SelectionInfo)last.Tag;
             // Every index between the two ends must exist in selectableElements, or the lookup
             // throws.
-            if (begin.SelectionIndex <= end1.SelectionIndex)
+            if (firstInfo.SelectionIndex <= lastInfo.SelectionIndex)
             {
-                for (int i = begin.SelectionIndex; i <= end1.SelectionIndex; ++i)
+                for (int i = firstInfo.SelectionIndex; i <= lastInfo.SelectionIndex; ++i)
                 {
-                    AddSelectionRectangle(selectableElements[i], i == begin.SelectionIndex, i == end1.SelectionIndex, false);
+                    AddSelectionRectangle(selectableElements[i], i == firstInfo.SelectionIndex, i == lastInfo.SelectionIndex, false);
                 }
             }
             else
             {
-                for (int i = end1.SelectionIndex; i <= begin.SelectionIndex; ++i)
+                for (int i = lastInfo.SelectionIndex; i <= firstInfo.SelectionIndex; ++i)
                 {
-                    AddSelectionRectangle(selectableElements[i], i == end1.SelectionIndex, i == begin.SelectionIndex, true);
+                    AddSelectionRectangle(selectableElements[i], i == lastInfo.SelectionIndex, i == firstInfo.SelectionIndex, true);
                 }
             }
         }
@@ -322,22 +322,22 @@ namespace Galvavio.Silverlight
 
             Rect rect = GetRectInPage(textBlock);
 
-            Point x11,x22;
+            Point leftPoint,rightPoint;
             // When one run is both first and last, it is cut on the left at the leftmost point and
             // on the right at the rightmost point. For example, with a run spanning 100 to 200 and
             // points at 120 and 150, the highlight spans 120 to 150.
             if (isFirst && isLast == true)
             {
-                x11 = start.X < end.X ? start : end;
-                x22 = start.X < end.X ? end : start;
-                if (rect.Contains(x11))
+                leftPoint = start.X < end.X ? start : end;
+                rightPoint = start.X < end.X ? end : start;
+                if (rect.Contains(leftPoint))
                 {
-                    rect.Width = rect.X + rect.Width - x11.X;
-                    rect.X = x11.X;
+                    rect.Width = rect.X + rect.Width - leftPoint.X;
+                    rect.X = leftPoint.X;
                 }
-                if (rect.Contains(x22))
+                if (rect.Contains(rightPoint))
                 {
-                    rect.Width = x22.X - rect.X;
+                    rect.Width = rightPoint.X - rect.X;
                 }
             }
             else if (isFirst && rect.Contains(start))
@@ -353,21 +353,21 @@ namespace Galvavio.Silverlight
 
             // The rectangle was cut in page-grid coordinates, which are zoomed; the selection
             // canvas is zoomed itself, so it is drawn at the unzoomed size.
-            Rectangle m = new Rectangle();
-            Canvas.SetTop(m, rect.Y / m_zoom);
-            Canvas.SetLeft(m, rect.X / m_zoom);
-            m.Width = rect.Width / m_zoom;
-            m.Height = rect.Height / m_zoom;
-            m.HorizontalAlignment = HorizontalAlignment.Left;
-            m.VerticalAlignment = VerticalAlignment.Top;
+            Rectangle highlight = new Rectangle();
+            Canvas.SetTop(highlight, rect.Y / m_zoom);
+            Canvas.SetLeft(highlight, rect.X / m_zoom);
+            highlight.Width = rect.Width / m_zoom;
+            highlight.Height = rect.Height / m_zoom;
+            highlight.HorizontalAlignment = HorizontalAlignment.Left;
+            highlight.VerticalAlignment = VerticalAlignment.Top;
             // The Tag links the rectangle to the text run it covers.
-            m.Tag = textBlock;
+            highlight.Tag = textBlock;
 
             Color color = Colors.Blue;
             // An alpha of 50 out of 255 keeps the text readable under the blue.
             color.A = 50;
-            m.Fill = new SolidColorBrush(color);
-            selectionCanvas.Children.Add(m);
+            highlight.Fill = new SolidColorBrush(color);
+            selectionCanvas.Children.Add(highlight);
 
 
         }
@@ -517,9 +517,9 @@ namespace Galvavio.Silverlight
 
             foreach (UIElement child in m_visualElement.Children)
             {
-                MatrixTransform originalZoom = new MatrixTransform();
-                originalZoom.Matrix = new Matrix(zoom / this.m_zoom, 0, 0, zoom / m_zoom, 0, 0);
-                child.RenderTransform = Page.multiply((MatrixTransform)child.RenderTransform, originalZoom);
+                MatrixTransform rescale = new MatrixTransform();
+                rescale.Matrix = new Matrix(zoom / this.m_zoom, 0, 0, zoom / m_zoom, 0, 0);
+                child.RenderTransform = Page.multiply((MatrixTransform)child.RenderTransform, rescale);
             }
             this.m_zoom = zoom;
             // The inner grid only grows with zoom above 1; it is never shrunk.
