@@ -359,24 +359,24 @@ namespace Galvavio.Silverlight
             {
             }
 
-            Rectangle imitationObject = new Rectangle();
+            Rectangle findRectangle = new Rectangle();
 
-            Canvas.SetTop(imitationObject, absoluteBoundingBox.Y);
-            Canvas.SetLeft(imitationObject, absoluteBoundingBox.X);
-            Canvas.SetZIndex(imitationObject, 1);
+            Canvas.SetTop(findRectangle, absoluteBoundingBox.Y);
+            Canvas.SetLeft(findRectangle, absoluteBoundingBox.X);
+            Canvas.SetZIndex(findRectangle, 1);
 
-            imitationObject.Width = absoluteBoundingBox.Width;
-            imitationObject.Height = absoluteBoundingBox.Height;
-            imitationObject.HorizontalAlignment = HorizontalAlignment.Left;
-            imitationObject.VerticalAlignment = VerticalAlignment.Top;
-            imitationObject.Tag = textBlock;
+            findRectangle.Width = absoluteBoundingBox.Width;
+            findRectangle.Height = absoluteBoundingBox.Height;
+            findRectangle.HorizontalAlignment = HorizontalAlignment.Left;
+            findRectangle.VerticalAlignment = VerticalAlignment.Top;
+            findRectangle.Tag = textBlock;
            
             // An alpha of 50 out of 255 keeps the highlight see-through over the text.
             Color color = Colors.Blue;
             color.A = 50;
-            imitationObject.Fill = new SolidColorBrush(color);
+            findRectangle.Fill = new SolidColorBrush(color);
 
-            return imitationObject;
+            return findRectangle;
         }
 
         public void ShowNotFoundTextMessage()
