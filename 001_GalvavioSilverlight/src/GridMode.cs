@@ -273,8 +273,8 @@ namespace Galvavio.Silverlight
 		/// <param name="e"></param>
         private void PageMouseIn(object sender, MouseEventArgs e)
         {
-            CustomPage tmp = (CustomPage)((Grid)sender).Tag;
-            int pageIdx = tmp.PageIdx;
+            CustomPage page = (CustomPage)((Grid)sender).Tag;
+            int pageIdx = page.PageIdx;
             // Highlights the hovered page's number and remembers it so PageMouseOut restores the
             // same label.
             m_pageNumbersList[pageIdx].Foreground = new SolidColorBrush(Color.FromArgb(255, 130, 130, 150));
@@ -300,8 +300,8 @@ namespace Galvavio.Silverlight
 		/// <param name="e"></param>
         private void thumbnailModePageClick(object sender, MouseButtonEventArgs e)
         {
-            CustomPage tmp = (CustomPage)((Grid)sender).Tag;
-            int pageIdx = tmp.PageIdx;
+            CustomPage page = (CustomPage)((Grid)sender).Tag;
+            int pageIdx = page.PageIdx;
 
             // Closing first tears down the thumbnails before the one-page mode takes over the
             // view.

@@ -211,10 +211,10 @@ namespace Galvavio.Silverlight
             }
 
             // The placeholder keeps the page's thumbnail size so scroll offsets stay stable.
-            Grid Element = new Grid();
-            Element.Width = m_pageBuilder.GetPageSizeByIdx(pageIdx).Width * m_zoom;
-            Element.Height = m_pageBuilder.GetPageSizeByIdx(pageIdx).Height * m_zoom;
-            m_stackFrame.Children[2 * pageIdx] = Element;
+            Grid placeholder = new Grid();
+            placeholder.Width = m_pageBuilder.GetPageSizeByIdx(pageIdx).Width * m_zoom;
+            placeholder.Height = m_pageBuilder.GetPageSizeByIdx(pageIdx).Height * m_zoom;
+            m_stackFrame.Children[2 * pageIdx] = placeholder;
         }
 
         private void EraseAllPages()
@@ -236,14 +236,14 @@ namespace Galvavio.Silverlight
         {
             for (int i = 0; i < m_pageBuilder.PagesCount(); i++)
             {
-                Grid canvas = new Grid();
-                Grid Element = new Grid();
-                canvas.Height = 10;
-                canvas.Width = m_pageBuilder.GetPageSizeByIdx(i).Width * m_zoom;
-                Element.Height = m_pageBuilder.GetPageSizeByIdx(i).Height * m_zoom;
-                Element.Width = m_pageBuilder.GetPageSizeByIdx(i).Width * m_zoom;
-                m_stackFrame.Children.Add(Element);
-                m_stackFrame.Children.Add(canvas);
+                Grid spacer = new Grid();
+                Grid placeholder = new Grid();
+                spacer.Height = 10;
+                spacer.Width = m_pageBuilder.GetPageSizeByIdx(i).Width * m_zoom;
+                placeholder.Height = m_pageBuilder.GetPageSizeByIdx(i).Height * m_zoom;
+                placeholder.Width = m_pageBuilder.GetPageSizeByIdx(i).Width * m_zoom;
+                m_stackFrame.Children.Add(placeholder);
+                m_stackFrame.Children.Add(spacer);
             }
         }
 
