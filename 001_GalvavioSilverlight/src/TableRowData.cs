@@ -14,16 +14,16 @@ namespace Galvavio.Silverlight
         {
             // Plug-ins customise the data first, so the element built next reflects their changes.
             pluginsBridge.CustomizeObjectData(this);
-            UIElement thisCell = (UIElement)pluginsBridge.GetVisualElement(this);
-            pluginsBridge.AddEventsToVisualElement(thisCell);
+            UIElement thisRow = (UIElement)pluginsBridge.GetVisualElement(this);
+            pluginsBridge.AddEventsToVisualElement(thisRow);
             List<UIElement> ret = new List<UIElement>();
 
             foreach (ObjectData res in m_children)
                 ret.AddRange(res.GetVisualElement(pluginsBridge));
 
             // The row's own element goes after its children's elements. A null one is left out.
-            if (thisCell != null)
-                ret.Add(thisCell);
+            if (thisRow != null)
+                ret.Add(thisRow);
 
             return ret;
         }
